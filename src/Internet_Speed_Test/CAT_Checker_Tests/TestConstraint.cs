@@ -1,0 +1,7 @@
+namespace CatChecker.TestLibrary
+{
+    public class TestConstraint
+    {
+        public TestConstraint(){}
+    }
+}

@@ -1,0 +1,164 @@
+using CatChecker.Library;
+using CatChecker.Library.CatCheckerDataSet;
+using CatChecker.Library.Log;
+using CatChecker.Library.StateViewer;
+using CatChecker.ServicesLibrary;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace CatChecker.TestLibrary.wmi
+{
+    public class TestEventLogApplications : ITest
+    {
+        int _id;
+        state _state = state._initial;
+        testDoneEventHandler testDoneEventList;
+        TestResult _testResult = null;
+        TestSetup _testSetup = null;
+        public int id { get { return _id; } }
+        public TestTierConfigurationEntry testConfiguration { set { _testConfiguration = value; _id = value.testID; } }
+        private TestTierConfigurationEntry _testConfiguration = null;
+        public TestResult constraintTestResult { set { _constraintTestResult = value; } }
+        private TestResult _constraintTestResult = null;
+        public ILogger logger { set { _logger = value; } }
+        private ILogger _logger = null;
+        private void log(LoggerLogType.Type t, string msg) { if (_logger != null) _logger.log(t, msg); }
+
+        public TestEventLogApplications()
+        {
+        }
+        public void run()
+        {
+            object _content = null;
+            string _message = "";
+
+            try
+            {
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Starting test ...");
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# TestID:    " + _testConfiguration.testID);
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Category:  " + _testConfiguration.category);
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Class:     " + _testConfiguration.testClass);
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# TestSetup:");
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - hostName:        " + _testSetup.hostName);
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - loginItem.pass:  " + "********");
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
+
+                if (_testConfiguration.constraintID > 0)
+                {
+                    if (_constraintTestResult != null && _constraintTestResult.state != state._okay) throw new Exception(_constraintTestResult.message);
+                }
+
+                LoginItem windowsAccount = _testSetup.loginItem;
+
+                WMIService _wmiS = new WMIService(_testSetup.hostName);
+                if (!String.IsNullOrEmpty(windowsAccount.user)) { _wmiS.loginItem = windowsAccount; }
+                if (_testSetup.connectRemote)
+                {
+                    _wmiS.connectLocal = false;
+                }
+                else
+                {
+                    _wmiS.connectLocal = true;
+                }
+                _wmiS.connect();
+
+                List<Hashtable> _result = new List<Hashtable>();
+                if (_wmiS.isConnected)
+                {
+                    XMLConfParser _xcp = new XMLConfParser("eventlog", false);
+                    Hashtable _eventTypeFilter = _xcp.getNonvalueItem("logFileType", WMIService.eventLogType.Applications.ToString());
+                    bool _showError = true, _showWarning = true, _showInformation = false;
+                    if (_eventTypeFilter != null)
+                    {
+                        if (_eventTypeFilter.ContainsKey("showError") && !_eventTypeFilter["showError"].Equals(""))
+                        {
+                            _showError = Convert.ToBoolean(_eventTypeFilter["showError"]);
+                        }
+                        if (_eventTypeFilter.ContainsKey("showWarning") && !_eventTypeFilter["showWarning"].Equals(""))
+                        {
+                            _showWarning = Convert.ToBoolean(_eventTypeFilter["showWarning"]);
+                        }
+                        if (_eventTypeFilter.ContainsKey("showInformation") && !_eventTypeFilter["showInformation"].Equals(""))
+                        {
+                            _showInformation = Convert.ToBoolean(_eventTypeFilter["showInformation"]);
+                        }
+                    }
+                    _result = _wmiS.getEventLog(WMIService.eventLogType.Applications, _showWarning, _showError, _showInformation);
+
+                    EventLogDataTable _en = new EventLogDataTable();
+                    log(LoggerLogType.Type.LOG, "#TestEventLogSystem#: " + _result.Count + " items found.");
+                    foreach (Hashtable _item in _result)
+                    {
+                        _en.Rows.Add(new object[] { 
+                            _item["Type"].ToString(), 
+                            Functions.WMIDateStringToDate(_item["TimeGenerated"].ToString()),
+                            _item["SourceName"].ToString(),
+                            _item["EventCode"].ToString(),
+                            _item["EventIdentifier"].ToString(),
+                            _item["Message"].ToString(),
+                            _item["CategoryString"].ToString()
+                        });
+                    }
+                    _content = _en;
+                    _message = _result.Count + " Logeinträge gefunden.";
+                    _state = state._okay;
+                }
+                else
+                {
+                    _message = _wmiS.connectionError;
+                    _state = state._failed;
+                }
+            }
+            catch (Exception ex)
+            {
+                _message = ex.Message;
+                _logger.log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Fehler: " + ex.Message + "; " + ex.ToString());
+                _state = state._failed;
+            }
+            finally
+            {
+                _logger.log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Test beendet...");
+                _testResult = new TestResult(_id, _state, _message, _content, TestResultDataType.hashTable);
+                if (_testResult != null)
+                {
+                    testDoneEventList(this, _testResult);
+                }
+            }
+        }
+        public state state { get { return _state; } }
+        public event testDoneEventHandler testDone
+        {
+            add
+            {
+                testDoneEventHandler handler = testDoneEventList;
+                testDoneEventHandler newHandler;
+                do
+                {
+                    newHandler = handler;
+                    testDoneEventHandler handler2 = (testDoneEventHandler)Delegate.Combine(newHandler, value);
+                    handler = Interlocked.CompareExchange(ref testDoneEventList, handler2, newHandler);
+                }
+                while (handler != newHandler);
+            }
+            remove
+            {
+                testDoneEventHandler handler = testDoneEventList;
+                testDoneEventHandler newHandler;
+                do
+                {
+                    newHandler = handler;
+                    testDoneEventHandler handler2 = (testDoneEventHandler)Delegate.Remove(newHandler, value);
+                    handler = Interlocked.CompareExchange(ref testDoneEventList, handler2, newHandler);
+                }
+                while (handler != newHandler);
+            }
+        }
+        public TestResult testResult { get { return _testResult; } }
+        public TestSetup testSetup { set { _testSetup = value; } }
+    }
+}

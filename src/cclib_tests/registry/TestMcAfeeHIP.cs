@@ -1,0 +1,213 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using CatChecker.Library.StateViewer;
+using CatChecker.ServicesLibrary;
+using Microsoft.Win32;
+using CatChecker.Library.CatCheckerDataSet;
+using CatChecker.Library.Log;
+using System.Data;
+
+namespace CatChecker.TestLibrary.registry
+{
+    public class TestMcAfeeHIP : ITest
+    {
+
+        #region [ - Test - ]
+
+        private int _id;
+
+        public int id
+        {
+            get { return _id; }
+        }
+
+        public TestTierConfigurationEntry testConfiguration
+        {
+            set
+            {
+                _testConfiguration = value;
+                _id = value.testID;
+            }
+        }
+
+        public TestResult constraintTestResult
+        {
+            set { _constraintTestResult = value; }
+        }
+
+        public CatChecker.Library.Log.ILogger logger
+        {
+            set { _logger = value; }
+        }
+
+        private void log(LoggerLogType.Type t, string msg)
+        {
+            if (_logger != null)
+            {
+                _logger.log(t, msg);
+            }
+        }
+
+        public void run()
+        {
+            Object value = null;
+            string message = "";
+            try
+            {
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Starting test ...");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID:    " + _testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Category:  " + _testConfiguration.category);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Class:     " + _testConfiguration.testClass);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestSetup:");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - hostName:        " + _testSetup.hostName);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.pass:  " + (string.IsNullOrEmpty(_testSetup.loginItem.pass) ? "" : "********"));
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
+                {//constraint
+                    {
+                        if (_testConfiguration.constraintID > 0)
+                        {
+                            if (_constraintTestResult != null)
+                            {
+                                if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.OK)
+                                {
+                                    throw new Exception(_constraintTestResult.message);
+                                }
+                            }
+                        }
+                    }
+                }
+                ImpersonationService imp = new ImpersonationService();
+                if (_testSetup.connectRemote && !string.IsNullOrEmpty(_testSetup.loginItem.user) && !string.IsNullOrEmpty(_testSetup.loginItem.pass))
+                {
+                    imp.loginItem = _testSetup.loginItem;
+                    imp.impersonateToLoginItem();
+                }
+
+                RegistryKey remote = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, _testSetup.hostName);
+                if (remote != null)
+                {
+                    RegistryKey remoteReg = remote.OpenSubKey("SOFTWARE\\Network Associates\\ePolicy Orchestrator\\Application Plugins\\");
+                    Hashtable result = new Hashtable();
+                    if (remoteReg != null)
+                    {
+                        foreach (string rrSubKey in remoteReg.GetSubKeyNames())
+                        {
+                            if (rrSubKey.ToLower().Contains("hostips"))
+                            {
+                                RegistryKey rrSubReg = remoteReg.OpenSubKey(rrSubKey);
+                                if (rrSubReg != null)
+                                {
+                                    foreach (string n in rrSubReg.GetValueNames())
+                                    {
+                                        if (!string.IsNullOrEmpty(n))
+                                        {
+                                            result.Add(n, rrSubReg.GetValue(n).ToString());
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+
+                    KeyValueDataTable dt = new KeyValueDataTable();
+                    string version = null;
+                    
+                    foreach (DictionaryEntry e in result)
+                    {
+                        dt.Rows.Add(e.Key, e.Value);
+                        if (e.Key.Equals("Version")) version = e.Value.ToString();
+                    }
+                    
+                    bool versionOK = false;
+                    CatChecker.Library.StateViewer.state resultState = CatChecker.Library.StateViewer.state.NoState;
+
+                    if (!string.IsNullOrEmpty(version))
+                    {
+                        CatChecker.Library.XMLConfParser cp = new CatChecker.Library.XMLConfParser("mcafee", true);
+                        List<CatChecker.conf.ConfCriteriaItem> cciVS = cp.getCriteriaList("hipVersion");
+                        foreach (CatChecker.conf.ConfCriteriaItem cci in cciVS)
+                        {
+                            if (version.Contains(cci.Value))
+                            {
+                                resultState = cci.State;
+                                versionOK = true;
+                                break;
+                            }
+                        }
+                    }
+                    if (result.Count > 0)
+                    {
+                        value = dt;
+                        if (versionOK)
+                        {
+                            message = string.Format("Version '{0}' des HIP ist erlaubt!", version);
+                            _state = resultState;
+                        }
+                        else
+                        {
+                            message = string.Format("Version '{0}' des HIP ist NICHT erlaubt!", version);
+                            _state = CatChecker.Library.StateViewer.state.ERR;
+                        }
+                    }
+                    else
+                    {
+                        message = "Keine Daten vorhanden";
+                        _state = CatChecker.Library.StateViewer.state.ERR;
+                    }
+                }
+                else
+                {
+                    message = "Registry kann nicht geöffnet werden";
+                    _state = CatChecker.Library.StateViewer.state.ERR;
+                }
+            }
+            catch (Exception ex)
+            {
+                message = ex.Message;
+                log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
+                _state = CatChecker.Library.StateViewer.state.ERR;
+            }
+            finally
+            {
+                _logger.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
+                _testResult = new TestResult(_id, _state, message, value, TestResultDataType.hashTable);
+                if (testDone != null)
+                {
+                    testDone(this, _testResult);
+                }
+            }
+        }
+
+        private CatChecker.Library.StateViewer.state _state;
+
+        public CatChecker.Library.StateViewer.state state
+        {
+            get { return _state; }
+        }
+
+        private TestTierConfigurationEntry _testConfiguration = null;
+        private TestResult _constraintTestResult = null;
+        private CatChecker.Library.Log.ILogger _logger = null;
+
+        public event testDoneEventHandler testDone;
+
+        private TestResult _testResult;
+        private TestSetup _testSetup;
+
+        public TestResult testResult
+        {
+            get { return _testResult; }
+        }
+
+        public TestSetup testSetup
+        {
+            set { _testSetup = value; }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections;
+using CatChecker.Library;
+using CatChecker.Library.StateViewer;
+using CatChecker.ServicesLibrary;
+// ############ LOGGER ##################
+using CatChecker.Library.Log;
+
+// ########### LOGGER
+namespace CatChecker.TestLibrary.external {
+    ///<summary>
+    /// TestDNSLookup löst den Hostnamen auf.
+    /// </summary>
+    public class TestDNSLookup:ITest {
+
+        public const String RESOLVED_HOSTNAME = "resolvedHostname";
+        public const String RESOLVED_ADDRESS = "resolvedAddress";
+
+        private int _id;
+
+        public int id {
+            get { return this._id; }
+        }
+
+        private TestTierConfigurationEntry _testConfiguration = null;
+
+        public TestTierConfigurationEntry testConfiguration {
+            set {
+                this._testConfiguration = value;
+                this._id = value.testID;
+            }
+        }
+
+        private TestResult _constraintTestResult = null;
+
+        public TestResult constraintTestResult {
+            set { this._constraintTestResult = value; }
+        }
+
+        private ILogger _logger = null;
+
+        public ILogger logger {
+            set { this._logger = value; }
+        }
+
+        private void log(LoggerLogType.Type t, string msg) {
+            if (this._logger != null) {
+                this._logger.log(t, msg);
+            }
+        }
+
+        private StateViewer.state _state;
+
+        public StateViewer.state state {
+            get { return this._state; }
+        }
+
+        public event testDoneEventHandler testDone;
+
+        public TestDNSLookup() {
+
+        }
+
+//	---------------------------------------
+	public void run() {
+	    string response = "";
+	    Hashtable resultData = new Hashtable();
+
+            try {
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Starting test ...");
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# TestID:    " + this._testConfiguration.testID);
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Category:  " + this._testConfiguration.category);
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Class:     " + this._testConfiguration.testClass);
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# TestSetup:");
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - connectRemote:   " + this._testSetup.connectRemote);
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - hostName:        " + this._testSetup.hostName);
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - loginItem.user:  " + this._testSetup.loginItem.user);
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - loginItem.domain:" + this._testSetup.loginItem.domain);
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - loginItem.pass:  " + (String.IsNullOrEmpty(this._testSetup.loginItem.pass) ? "" : "********"));
+            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# TestID: " + this._testConfiguration.testID);
+
+		DNSLookup lookup = new DNSLookup(this._testSetup.hostName);
+
+		response = lookup.resolveState;
+
+		if (lookup.resolveSuccessfull == true) {
+		    resultData.Add (RESOLVED_HOSTNAME, lookup.resolvedHost);
+		    resultData.Add (RESOLVED_ADDRESS, lookup.resolvedIP.ToString());
+                    this._state = StateViewer.state.NORMAL;
+		}
+		else {
+                    this._state = StateViewer.state.FAILED;
+		}
+            }
+            catch (Exception e) {
+                response = e.Message;
+                this.log(LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + e.ToString());
+                this._state = StateViewer.state.FAILED;
+            }
+            finally {
+                this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Test beendet...");
+                this._testResult = new TestResult(this._id, this._state, response, resultData, TestResultDataType.hashTable);
+                if (this._testResult != null && this.testDone != null)
+                    this.testDone(this, this._testResult);
+            }
+	}
+
+        private TestResult _testResult;
+
+        public TestResult testResult {
+            get { return this._testResult; }
+        }
+
+        private TestSetup _testSetup;
+
+        public TestSetup testSetup {
+            set { this._testSetup = value; }
+        }
+    }
+}
