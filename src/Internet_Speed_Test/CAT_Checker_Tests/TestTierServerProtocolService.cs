@@ -30,7 +30,7 @@ namespace CatChecker.TestLibrary
         }
 
         private ILogger logger = LoggerFactory.getInstance(typeof(TestTierServerProtocolService));
-        private Type[] _extraTypes = { typeof(TestSetup), typeof(CatChecker.Library.LoginItem), typeof(CatChecker.TestLibrary.TestTierConfigurationEntry), typeof(CatChecker.TestLibrary.TestResult), typeof(System.Collections.Hashtable), typeof(CatChecker.Library.CatCheckerDataSet), typeof(System.Data.DataSet) };
+        private Type[] _extraTypes = { typeof(TestSetup), typeof(CatChecker.Library.LoginItem), typeof(CatChecker.TestLibrary.TestTierConfigurationEntry), typeof(CatChecker.TestLibrary.TestResult), typeof(System.Collections.Hashtable), typeof(CatChecker.Library.CatCheckerDataSet.KeyValueDataTable), typeof(System.Data.DataSet) };
         private NetworkStream _stream = null;
         private TestTierServerProtocolServiceDataUnit _sdu = null;
 

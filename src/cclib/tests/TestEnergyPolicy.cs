@@ -150,7 +150,7 @@ namespace CatChecker.TestLibrary.registry
 			get { return _state; }
 		}
 
-		public event CatChecker.Library.StateViewer.testDoneEventHandler testDone ;
+		public event testDoneEventHandler testDone ;
 
 		private TestResult _testResult;
 		public TestResult testResult

@@ -4,7 +4,6 @@ using System.Collections;
 
 using CatChecker.Library.StateViewer;
 using CatChecker.Library;
-using CatChecker.Library.Extensions;
 using CatChecker.Library.Log;
 using CatChecker.ServicesLibrary;
 

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using CatChecker.Library.StateViewer;
 using CatChecker.Library;
 using CatChecker.Library.CatCheckerDataSet;
-using CatChecker.Library.Extensions;
 using CatChecker.Library.Log;
 
 using CatChecker.ServicesLibrary;
