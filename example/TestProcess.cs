@@ -68,9 +68,12 @@ namespace CatChecker.Example
             {
                 test.constraintTestResult = results[entry.constraintID];
             }
+            test.testDone += delegate (object sender, TestResult testResult)
+            {
+                results[entry.testID] = testResult;
+            };
             test.run();
-            results[entry.testID] = test.testResult;
-            return test.testResult;
+            return results[entry.testID];
         }
 
         public static void print(TestTierConfigurationEntry entry, TestResult result)

@@ -27,7 +27,7 @@ namespace CatChecker.TestLibrary.Tests
             TestResult result = new Jobs("nohost.invalid").run(TestList.externalDnsLookup, "external", "TestDNSLookup");
 
             Assert.Equal(state.FAILED, result.state);
-            Assert.Equal(0, ((Hashtable)result.resultData).Count);
+            Assert.Empty((Hashtable)result.resultData);
             Assert.False(string.IsNullOrEmpty(result.message));
         }
 
