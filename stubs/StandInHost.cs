@@ -2,7 +2,8 @@
 // one XML file per stand-in host, <host>.xml, in the folder named by the environment
 // variable CATCHECKER_STANDIN_HOSTS (default: stubs/hosts beside the library). It holds
 // the host's WMI objects (<wmi namespace="...">, one element per object, named after its
-// class, its properties as attributes). A host without a file does not answer.
+// class, its properties as attributes) and its registry (see Registry.cs). A host without
+// a file does not answer.
 using System;
 using System.IO;
 using System.Xml;

@@ -1,0 +1,46 @@
+using System;
+
+using CatChecker.Library;
+using Microsoft.Win32;
+
+namespace CatChecker.ServicesLibrary
+{
+    /// <summary>
+    /// Version des AC-Clients (ASAPVER) und ob es Einstellungen für sie gibt
+    /// </summary>
+    public class ACClientVersionService
+    {
+        /// <summary>
+        /// ASAPVER aus der Registry des Rechners, null wenn nicht vorhanden
+        /// </summary>
+        public static string getVersion(string host)
+        {
+            RegistryKey environment = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, host).OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment\");
+            if (environment == null || environment.GetValue("ASAPVER") == null)
+            {
+                return null;
+            }
+            return environment.GetValue("ASAPVER").ToString();
+        }
+
+        /// <summary>
+        /// true, wenn die Version unter clientVersions in basisinfo steht
+        /// </summary>
+        public static bool isClientVersionKnown(string version)
+        {
+            string knownVersions = new XMLConfParser("basisinfo", true).getItemById("clientVersions");
+            if (knownVersions == null)
+            {
+                return false;
+            }
+            foreach (string knownVersion in knownVersions.Split(';'))
+            {
+                if (knownVersion.Trim() == version)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+    }
+}
