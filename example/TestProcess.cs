@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Xml;
 
 using CatChecker.Library;
@@ -92,6 +93,10 @@ namespace CatChecker.Example
                     {
                         Console.WriteLine(indent + item.Key + ":");
                         printData(item.Value, indent + "  ");
+                    }
+                    else if (item.Value is IList)
+                    {
+                        Console.WriteLine(indent + item.Key + " = " + string.Join(", ", ((IList)item.Value).Cast<object>()));
                     }
                     else
                     {
