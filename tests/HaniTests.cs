@@ -1,0 +1,65 @@
+using System;
+using System.Data;
+using System.IO;
+
+using CatChecker.Library.StateViewer;
+using CatChecker.TestLibrary;
+using Xunit;
+
+namespace CatChecker.TestLibrary.Tests
+{
+    /// <summary>
+    /// braucht den MariaDB-Stand-in aus stubs/start-services.sh
+    /// </summary>
+    public class HaniTests
+    {
+        private static TestResult runHani(string hostName)
+        {
+            return new Jobs(hostName).run(TestList.dbHani, "db", "TestHANI");
+        }
+
+        [Fact]
+        public void oneRecordGivesItsFields()
+        {
+            TestResult result = runHani(StandInHosts.sample);
+
+            Assert.Equal(state.OK, result.state);
+            DataTable table = (DataTable)result.resultData;
+            Assert.Equal(new object[] { "Geräte-Modell", "ESPRIMO P958" }, table.Rows[3].ItemArray);
+            Assert.Equal(new object[] { "HANI-Status", "in Betrieb" }, table.Rows[7].ItemArray);
+            Assert.Equal(21, table.Rows.Count);
+        }
+
+        [Fact]
+        public void severalOrNoRecordsAreWarnings()
+        {
+            TestResult several = runHani("catsmuc0815.corp.example");
+            Assert.Equal(state.MINOR, several.state);
+            Assert.Equal(42, ((DataTable)several.resultData).Rows.Count);
+
+            TestResult none = runHani("catsmuc9999");
+            Assert.Equal(state.WARNING, none.state);
+            Assert.Equal("GeräteID konnte nicht extrahiert werden! Kein Gerät mit dem Namen 'catsmuc9999' gefunden!", none.message);
+        }
+
+        [Fact]
+        public void noDatabaseAnsweringIsAWarning()
+        {
+            string conf = Path.Combine(AppContext.BaseDirectory, "conf", "basisinfo.xml");
+            string settings = File.ReadAllText(conf);
+            File.WriteAllText(conf + ".tmp", settings.Replace("id=\"haniDBHost\" value=\"127.0.0.1\"", "id=\"haniDBHost\" value=\"nohost.invalid\""));
+            File.Move(conf + ".tmp", conf, true);
+            try
+            {
+                TestResult result = runHani(StandInHosts.sample);
+                Assert.Equal(state.WARNING, result.state);
+                Assert.Equal("Datenbankverbindung zu hanidb.example konnte nicht aufgebaut werden!", result.message);
+            }
+            finally
+            {
+                File.WriteAllText(conf + ".tmp", settings);
+                File.Move(conf + ".tmp", conf, true);
+            }
+        }
+    }
+}
