@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 
 using CatChecker.Library.StateViewer;
 using CatChecker.TestLibrary;
@@ -36,19 +35,12 @@ namespace CatChecker.TestLibrary.Tests
         [Fact]
         public void queriesFailWithTheLdapErrorWhenNoServerAnswers()
         {
-            string conf = Path.Combine(AppContext.BaseDirectory, "conf", "directory.xml");
-            string settings = File.ReadAllText(conf);
-            File.WriteAllText(conf, settings.Replace("value=\"3890\"", "value=\"3891\""));
-            try
+            Settings.whileReplaced("directory", "value=\"3890\"", "value=\"3891\"", () =>
             {
                 TestResult result = new Jobs(StandInHosts.sample).run(TestList.activeDirectoryAvailability, "activeDirectory", "TestADAvailability");
                 Assert.Equal(state.ERROR, result.state);
                 Assert.Equal("The LDAP server is unavailable.", result.message);
-            }
-            finally
-            {
-                File.WriteAllText(conf, settings);
-            }
+            });
         }
 
         [Fact]

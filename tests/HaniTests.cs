@@ -1,6 +1,4 @@
-using System;
 using System.Data;
-using System.IO;
 
 using CatChecker.Library.StateViewer;
 using CatChecker.TestLibrary;
@@ -45,21 +43,12 @@ namespace CatChecker.TestLibrary.Tests
         [Fact]
         public void noDatabaseAnsweringIsAWarning()
         {
-            string conf = Path.Combine(AppContext.BaseDirectory, "conf", "basisinfo.xml");
-            string settings = File.ReadAllText(conf);
-            File.WriteAllText(conf + ".tmp", settings.Replace("id=\"haniDBHost\" value=\"127.0.0.1\"", "id=\"haniDBHost\" value=\"nohost.invalid\""));
-            File.Move(conf + ".tmp", conf, true);
-            try
+            Settings.whileReplaced("basisinfo", "value=\"127.0.0.1\"", "value=\"nohost.invalid\"", () =>
             {
                 TestResult result = runHani(StandInHosts.sample);
                 Assert.Equal(state.WARNING, result.state);
                 Assert.Equal("Datenbankverbindung zu hanidb.example konnte nicht aufgebaut werden!", result.message);
-            }
-            finally
-            {
-                File.WriteAllText(conf + ".tmp", settings);
-                File.Move(conf + ".tmp", conf, true);
-            }
+            });
         }
     }
 }
