@@ -17,7 +17,7 @@ namespace CatChecker.Stubs
             get
             {
                 string folder = Environment.GetEnvironmentVariable("CATCHECKER_STANDIN_HOSTS");
-                return string.IsNullOrEmpty(folder) ? Path.Combine(AppContext.BaseDirectory, "stubs", "hosts") : folder;
+                return string.IsNullOrEmpty(folder) ? Path.Combine(Path.GetDirectoryName(typeof(StandInHost).Assembly.Location), "stubs", "hosts") : folder;
             }
         }
 

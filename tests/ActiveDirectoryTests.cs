@@ -16,9 +16,7 @@ namespace CatChecker.TestLibrary.Tests
     {
         private static TestResult runOnAD(string hostName, int testID, string testClass)
         {
-            Jobs jobs = new Jobs(hostName);
-            jobs.run(TestList.activeDirectoryAvailability, "activeDirectory", "TestADAvailability");
-            return jobs.run(testID, "activeDirectory", testClass, TestList.activeDirectoryAvailability);
+            return new Jobs(hostName).runAfter(TestList.activeDirectoryAvailability, "activeDirectory", "TestADAvailability", testID, "activeDirectory", testClass);
         }
 
         [Fact]

@@ -33,5 +33,14 @@ namespace CatChecker.TestLibrary.Tests
             entry.active = true;
             return TestProcess.runTest(entry, _setup, _results);
         }
+
+        /// <summary>
+        /// führt erst den Vorbedingungstest aus, dann den Test auf ihm
+        /// </summary>
+        public TestResult runAfter(int constraintID, string constraintCategory, string constraintClass, int testID, string category, string testClass)
+        {
+            run(constraintID, constraintCategory, constraintClass);
+            return run(testID, category, testClass, constraintID);
+        }
     }
 }

@@ -34,9 +34,7 @@ namespace CatChecker.TestLibrary.Tests
         [Fact]
         public void pingUsesAddressResolvedByItsConstraint()
         {
-            Jobs jobs = new Jobs("localhost");
-            jobs.run(TestList.externalDnsLookup, "external", "TestDNSLookup");
-            TestResult result = jobs.run(TestList.externalPing, "external", "TestPing", TestList.externalDnsLookup);
+            TestResult result = new Jobs("localhost").runAfter(TestList.externalDnsLookup, "external", "TestDNSLookup", TestList.externalPing, "external", "TestPing");
 
             Assert.Equal(state.NORMAL, result.state);
             Assert.Equal("127.0.0.1", ((Hashtable)result.resultData)["resolvedAddress"]);

@@ -13,9 +13,7 @@ namespace CatChecker.TestLibrary.Tests
     {
         private static TestResult runOnRegistry(string hostName, int testID, string testClass)
         {
-            Jobs jobs = new Jobs(hostName, "admin", "CORP", "geheim");
-            jobs.run(TestList.registryRemoteRegistryAvailability, "registry", "TestRemoteRegistryAvailability");
-            return jobs.run(testID, "registry", testClass, TestList.registryRemoteRegistryAvailability);
+            return new Jobs(hostName, "admin", "CORP", "geheim").runAfter(TestList.registryRemoteRegistryAvailability, "registry", "TestRemoteRegistryAvailability", testID, "registry", testClass);
         }
 
         private static void setValue(XmlDocument document, string keyPart, string name, string data)
@@ -137,9 +135,7 @@ namespace CatChecker.TestLibrary.Tests
 
         private static TestResult runServices(string hostName)
         {
-            Jobs jobs = new Jobs(hostName);
-            jobs.run(TestList.wmiAvailability, "wmi", "TestWmiAvailability");
-            return jobs.run(TestList.wmiServices, "wmi", "TestServices", TestList.wmiAvailability);
+            return new Jobs(hostName).runAfter(TestList.wmiAvailability, "wmi", "TestWmiAvailability", TestList.wmiServices, "wmi", "TestServices");
         }
 
         [Fact]
@@ -167,9 +163,7 @@ namespace CatChecker.TestLibrary.Tests
         [Fact]
         public void sccmScheduledInstallationsAreListed()
         {
-            Jobs jobs = new Jobs(StandInHosts.sample, "admin", "CORP", "geheim");
-            jobs.run(TestList.wmiAvailability, "wmi", "TestWmiAvailability");
-            TestResult result = jobs.run(TestList.wmiSCCMSchedules, "wmi", "TestSCCMSoftwareScheduledInstallations", TestList.wmiAvailability);
+            TestResult result = new Jobs(StandInHosts.sample, "admin", "CORP", "geheim").runAfter(TestList.wmiAvailability, "wmi", "TestWmiAvailability", TestList.wmiSCCMSchedules, "wmi", "TestSCCMSoftwareScheduledInstallations");
 
             Assert.Equal("1 Schedules im System gefunden", result.message);
             Assert.Equal(new object[] { "P0120034", "P0100012", "eScript Client", "20261202030000.000000+060", "0", "", "True" }, ((DataTable)result.resultData).Rows[0].ItemArray);

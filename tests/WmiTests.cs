@@ -14,9 +14,7 @@ namespace CatChecker.TestLibrary.Tests
     {
         private static TestResult runOnWmi(string hostName, int testID, string testClass)
         {
-            Jobs jobs = new Jobs(hostName);
-            jobs.run(TestList.wmiAvailability, "wmi", "TestWmiAvailability");
-            return jobs.run(testID, "wmi", testClass, TestList.wmiAvailability);
+            return new Jobs(hostName).runAfter(TestList.wmiAvailability, "wmi", "TestWmiAvailability", testID, "wmi", testClass);
         }
 
         [Fact]
@@ -105,9 +103,7 @@ namespace CatChecker.TestLibrary.Tests
 
         private static TestResult runEscript(string hostName)
         {
-            Jobs jobs = new Jobs(hostName);
-            jobs.run(TestList.wmiComputerSystemType, "wmi", "TestComputerSystemType");
-            return jobs.run(TestList.wmiEscriptService, "wmi", "TestEscriptService", TestList.wmiComputerSystemType);
+            return new Jobs(hostName).runAfter(TestList.wmiComputerSystemType, "wmi", "TestComputerSystemType", TestList.wmiEscriptService, "wmi", "TestEscriptService");
         }
 
         [Fact]

@@ -29,7 +29,7 @@ namespace CatChecker.Library
         /// <param name="mustExist">true: eine fehlende Datei ist ein Fehler; false: initialized bleibt false</param>
         public XMLConfParser(string name, bool mustExist)
         {
-            string path = Path.Combine(AppContext.BaseDirectory, "conf", name + ".xml");
+            string path = Path.Combine(Path.GetDirectoryName(typeof(XMLConfParser).Assembly.Location), "conf", name + ".xml");
             if (!File.Exists(path))
             {
                 if (mustExist)
