@@ -79,10 +79,10 @@ namespace Microsoft.Win32
         public string[] GetSubKeyNames()
         {
             List<string> names = new List<string>();
+            string prefix = _path.Length == 0 ? "" : _path + "\\";
             foreach (XmlElement key in _keys)
             {
                 string keyPath = key.GetAttribute("path").Trim('\\');
-                string prefix = _path.Length == 0 ? "" : _path + "\\";
                 if (keyPath.Length > prefix.Length && keyPath.ToLowerInvariant().StartsWith(prefix))
                 {
                     string name = keyPath.Substring(prefix.Length).Split('\\')[0];

@@ -16,11 +16,8 @@ namespace CatChecker.ServicesLibrary
         public static string getVersion(string host)
         {
             RegistryKey environment = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, host).OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment\");
-            if (environment == null || environment.GetValue("ASAPVER") == null)
-            {
-                return null;
-            }
-            return environment.GetValue("ASAPVER").ToString();
+            object version = environment == null ? null : environment.GetValue("ASAPVER");
+            return version == null ? null : version.ToString();
         }
 
         /// <summary>

@@ -134,9 +134,10 @@ namespace CatChecker.ServicesLibrary
         {
             Hashtable userState = new Hashtable();
             SearchResultEntry entry = findComputer(host, "pwdLastSet");
-            if (entry != null && values(entry, "pwdlastset").Count > 0)
+            List<string> pwdLastSet = entry == null ? new List<string>() : values(entry, "pwdlastset");
+            if (pwdLastSet.Count > 0)
             {
-                userState["pwdlastset"] = Int64.Parse(values(entry, "pwdlastset")[0]);
+                userState["pwdlastset"] = Int64.Parse(pwdLastSet[0]);
             }
             return userState;
         }
