@@ -111,6 +111,10 @@ namespace CatChecker.TestLibrary.Tests
             Assert.Equal(new List<string> { "CATSMUC4711" }, unique["wcSearchHostID_list"]);
             Assert.Equal(state.ok, unique["clienttyp_state"]);
 
+            Hashtable tail = (Hashtable)new Jobs("catsmuc0711").run(TestList.activeDirectoryHostnameConsistency, "activeDirectory", "TestHostnameConsistency").resultData;
+            Assert.Equal("Nur einen Eintrag für die HostID 0711 gefunden!", tail["wcSearchHostID"]);
+            Assert.Equal(new List<string> { "CATSMUC0711" }, tail["wcSearchHostID_list"]);
+
             Hashtable shared = (Hashtable)new Jobs("catsmul4712").run(TestList.activeDirectoryHostnameConsistency, "activeDirectory", "TestHostnameConsistency").resultData;
             Assert.Equal("Mehr als einen Eintrag für die HostID 4712 gefunden!", shared["wcSearchHostID"]);
             Assert.Equal(state.warn, shared["clienttyp_state"]);

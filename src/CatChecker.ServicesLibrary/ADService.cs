@@ -155,7 +155,12 @@ namespace CatChecker.ServicesLibrary
             }
             foreach (SearchResultEntry entry in entries)
             {
-                computers.Add(values(entry, "cn")[0]);
+                string cn = values(entry, "cn")[0];
+                int entryHostID;
+                if (cn.Length > 7 && int.TryParse(cn.Substring(7), out entryHostID) && entryHostID == hostID)
+                {
+                    computers.Add(cn);
+                }
             }
             return computers;
         }
