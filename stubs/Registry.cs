@@ -13,11 +13,8 @@ namespace Microsoft.Win32
 {
     public enum RegistryHive
     {
-        ClassesRoot,
         CurrentUser,
-        LocalMachine,
-        Users,
-        CurrentConfig
+        LocalMachine
     }
 
     public class RegistryKey

@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -26,17 +25,14 @@ namespace System.Management
         private string _namespace;
         private XmlElement _data;
 
-        public ManagementScope(string path) : this(path, new ConnectionOptions()) { }
-
-        public ManagementScope(string path, ConnectionOptions options)
+        public ManagementScope(string path)
         {
             string[] parts = path.TrimStart('\\').Split(new[] { '\\' }, 2);
             _host = parts[0];
             _namespace = parts.Length > 1 ? parts[1] : @"root\cimv2";
-            Options = options;
         }
 
-        public ConnectionOptions Options { get; set; }
+        public ManagementScope(string path, ConnectionOptions options) : this(path) { }
 
         public bool IsConnected
         {
@@ -110,7 +106,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable, IDisposable
+    public class ManagementObjectCollection : IEnumerable
     {
         private List<ManagementBaseObject> _objects;
 
@@ -119,17 +115,10 @@ namespace System.Management
             _objects = objects;
         }
 
-        public int Count
-        {
-            get { return _objects.Count; }
-        }
-
         public IEnumerator GetEnumerator()
         {
             return _objects.GetEnumerator();
         }
-
-        public void Dispose() { }
     }
 
     public class PropertyData
@@ -157,31 +146,16 @@ namespace System.Management
         {
             get { return _properties; }
         }
-
-        public object this[string propertyName]
-        {
-            get
-            {
-                foreach (PropertyData property in _properties)
-                {
-                    if (string.Equals(property.Name, propertyName, StringComparison.OrdinalIgnoreCase))
-                    {
-                        return property.Value;
-                    }
-                }
-                throw new ArgumentException("Not found", propertyName);
-            }
-        }
     }
 
     /// <summary>
-    /// WQL: SELECT * | name, ... FROM class [WHERE condition] with AND, OR, NOT, parentheses,
-    /// the comparisons = &lt;&gt; != &lt; &gt; &lt;= &gt;= LIKE and IS [NOT] NULL
+    /// WQL: SELECT * | name, ... FROM class [WHERE condition] with AND, OR, parentheses
+    /// and the comparisons = and LIKE on single-quoted or bare values
     /// </summary>
     internal class Wql
     {
         private static readonly Regex _statement = new Regex(@"^\s*SELECT\s+(?<select>.+?)\s+FROM\s+(?<class>\w+)(\s+WHERE\s+(?<where>.+))?\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        private static readonly Regex _token = new Regex(@"\s*('(?:[^'\\]|\\.)*'|""(?:[^""\\]|\\.)*""|<>|!=|<=|>=|[=<>()]|[\w.:%-]+)");
+        private static readonly Regex _token = new Regex(@"\s*('[^']*'|[=()]|\w+)");
 
         internal string className;
         private List<string> _select;
@@ -274,22 +248,17 @@ namespace System.Management
 
         private bool andCondition(XmlElement element)
         {
-            bool result = notCondition(element);
+            bool result = condition(element);
             while (peek("AND"))
             {
                 _position++;
-                result = notCondition(element) & result;
+                result = condition(element) & result;
             }
             return result;
         }
 
-        private bool notCondition(XmlElement element)
+        private bool condition(XmlElement element)
         {
-            if (peek("NOT"))
-            {
-                _position++;
-                return !notCondition(element);
-            }
             if (peek("("))
             {
                 _position++;
@@ -306,57 +275,22 @@ namespace System.Management
         private bool comparison(XmlElement element)
         {
             string property = next();
-            string actual = element.HasAttribute(property) ? element.GetAttribute(property) : null;
             string op = next().ToUpperInvariant();
-            if (op == "IS")
+            string expected = next().Trim('\'');
+            if (op != "=" && op != "LIKE")
             {
-                bool negate = peek("NOT");
-                if (negate)
-                {
-                    _position++;
-                }
-                next();
-                return (actual == null) != negate;
+                throw new ArgumentException("Invalid query");
             }
-            string expected = literal(next());
-            if (actual == null || expected == null)
+            if (!element.HasAttribute(property))
             {
                 return false;
             }
             if (op == "LIKE")
             {
-                string pattern = "^" + Regex.Escape(expected).Replace("%", ".*").Replace("_", ".") + "$";
-                return Regex.IsMatch(actual, pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                expected = "^" + Regex.Escape(expected).Replace("%", ".*").Replace("_", ".") + "$";
+                return Regex.IsMatch(element.GetAttribute(property), expected, RegexOptions.IgnoreCase | RegexOptions.Singleline);
             }
-            double actualNumber, expectedNumber;
-            int order = double.TryParse(actual, NumberStyles.Float, CultureInfo.InvariantCulture, out actualNumber)
-                && double.TryParse(expected, NumberStyles.Float, CultureInfo.InvariantCulture, out expectedNumber)
-                ? actualNumber.CompareTo(expectedNumber)
-                : string.Compare(actual, expected, StringComparison.OrdinalIgnoreCase);
-            switch (op)
-            {
-                case "=": return order == 0;
-                case "<>":
-                case "!=": return order != 0;
-                case "<": return order < 0;
-                case ">": return order > 0;
-                case "<=": return order <= 0;
-                case ">=": return order >= 0;
-                default: throw new ArgumentException("Invalid query");
-            }
-        }
-
-        private static string literal(string token)
-        {
-            if (token.StartsWith("'") || token.StartsWith("\""))
-            {
-                return Regex.Replace(token.Substring(1, token.Length - 2), @"\\(.)", "$1");
-            }
-            if (string.Equals(token, "NULL", StringComparison.OrdinalIgnoreCase))
-            {
-                return null;
-            }
-            return token;
+            return string.Equals(element.GetAttribute(property), expected, StringComparison.OrdinalIgnoreCase);
         }
     }
 }
