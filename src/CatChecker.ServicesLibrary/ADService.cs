@@ -143,7 +143,7 @@ namespace CatChecker.ServicesLibrary
         }
 
         /// <summary>
-        /// Namen der Computer, deren Name mit dem Präfix beginnt und mit der Host-ID endet
+        /// Namen der Computer, deren Name mit dem Präfix beginnt und deren Host-ID (der Name ab der 8. Stelle) gleich hostID ist
         /// </summary>
         public List<string> wildcardSearchByHostID(int hostID, string prefix)
         {
