@@ -6,6 +6,7 @@
 // a file does not answer.
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Xml;
 
 namespace CatChecker.Stubs
@@ -34,6 +35,19 @@ namespace CatChecker.Stubs
             XmlDocument document = new XmlDocument();
             document.Load(path);
             return document.DocumentElement;
+        }
+
+        /// <summary>
+        /// the host's data; a host without a file does not answer the remote call (RPC)
+        /// </summary>
+        public static XmlElement connect(string hostName)
+        {
+            XmlElement host = load(hostName);
+            if (host == null)
+            {
+                throw new COMException("The RPC server is unavailable. (Exception from HRESULT: 0x800706BA)", unchecked((int)0x800706BA));
+            }
+            return host;
         }
     }
 }

@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Xml;
 
@@ -41,11 +40,7 @@ namespace System.Management
 
         public void Connect()
         {
-            _data = StandInHost.load(_host);
-            if (_data == null)
-            {
-                throw new COMException("The RPC server is unavailable. (Exception from HRESULT: 0x800706BA)", unchecked((int)0x800706BA));
-            }
+            _data = StandInHost.connect(_host);
         }
 
         internal IEnumerable<XmlElement> objectsOf(string className)

@@ -5,7 +5,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
 using System.Xml;
 
 using CatChecker.Stubs;
@@ -18,11 +17,7 @@ namespace TaskScheduler
 
         public void Connect(object serverName = null, object user = null, object domain = null, object password = null)
         {
-            _host = StandInHost.load(serverName == null ? Environment.MachineName : serverName.ToString());
-            if (_host == null)
-            {
-                throw new COMException("The RPC server is unavailable. (Exception from HRESULT: 0x800706BA)", unchecked((int)0x800706BA));
-            }
+            _host = StandInHost.connect(serverName == null ? Environment.MachineName : serverName.ToString());
         }
 
         public ITaskFolder GetFolder(string Path)
