@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Xml;
 
+using CatChecker.Stubs;
+
 namespace CatChecker.TestLibrary.Tests
 {
     /// <summary>
@@ -11,17 +13,12 @@ namespace CatChecker.TestLibrary.Tests
     {
         public const string sample = "catsmuc4711";
 
-        private static string folder
-        {
-            get { return Path.Combine(AppContext.BaseDirectory, "stubs", "hosts"); }
-        }
-
         public static string create(string hostName, Action<XmlDocument> change)
         {
             XmlDocument document = new XmlDocument();
-            document.Load(Path.Combine(folder, sample + ".xml"));
+            document.Load(Path.Combine(StandInHost.folder, sample + ".xml"));
             change(document);
-            document.Save(Path.Combine(folder, hostName + ".xml"));
+            document.Save(Path.Combine(StandInHost.folder, hostName + ".xml"));
             return hostName;
         }
 
