@@ -41,9 +41,15 @@ namespace CatChecker.TestLibrary.Tests
         }
 
         [Fact]
-        public void noDatabaseAnsweringIsAWarning()
+        public void noDatabaseAnsweringOrAWrongPasswordIsAWarning()
         {
             Settings.whileReplaced("basisinfo", "value=\"127.0.0.1\"", "value=\"nohost.invalid\"", () =>
+            {
+                TestResult result = runHani(StandInHosts.sample);
+                Assert.Equal(state.WARNING, result.state);
+                Assert.Equal("Datenbankverbindung zu hanidb.example konnte nicht aufgebaut werden!", result.message);
+            });
+            Settings.whileReplaced("basisinfo", "value=\"&lt;db-password&gt;\"", "value=\"falsch\"", () =>
             {
                 TestResult result = runHani(StandInHosts.sample);
                 Assert.Equal(state.WARNING, result.state);

@@ -49,7 +49,7 @@ namespace CatChecker.TestLibrary.db
                 log(LoggerLogType.Type.info, "#" + GetType().Name + "# TestID: " + _testConfiguration.testID);
                 
                 XMLConfParser xcp = new XMLConfParser("basisinfo", false);
-                IOdbcConnection odb = ODBCConFactory.createConnection(connectionType.mssql, "terequestP250", xcp.getItemById("haniDBHost"), "terequest", "<db-password>");
+                IOdbcConnection odb = ODBCConFactory.createConnection(connectionType.mssql, "terequestP250", xcp.getItemById("haniDBHost"), xcp.getItemById("haniDBUser"), xcp.getItemById("haniDBPassword"));
 
                 if (odb != null)
                 {
