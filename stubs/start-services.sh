@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts the stand-in servers on loopback, installing them from Debian when missing:
-# OpenLDAP's slapd standing in for Active Directory (stubs/ad, port 3890) and MariaDB
+# OpenLDAP's slapd standing in for Active Directory (stubs/ad, LDAPS on port 6360) and MariaDB
 # standing in for the HANI SQL Server database (stubs/hani, port 3306), reached through
 # MariaDB's ODBC driver, registered under the name of SQL Server's driver.
 # Each gets its own configuration and data folder below $CATCHECKER_RUN (default /tmp/catchecker).
@@ -13,15 +13,22 @@ command -v slapd >/dev/null || [ -x /usr/sbin/slapd ] || need+=(slapd ldap-utils
 command -v mariadbd >/dev/null || [ -x /usr/sbin/mariadbd ] || need+=(mariadb-server)
 [ -n "$(dpkg -L odbc-mariadb 2>/dev/null | grep libmaodbc.so)" ] || need+=(odbc-mariadb)
 command -v odbcinst >/dev/null || need+=(unixodbc)
+command -v openssl >/dev/null || need+=(openssl)
+command -v update-ca-certificates >/dev/null || need+=(ca-certificates)
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq
   DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi
 
-# Active Directory stand-in
+# Active Directory stand-in, answering LDAP over TLS (LDAPS) only, with a certificate for 127.0.0.1
+# that goes into the system trust store
 ad="$run/ad"
-if ! ldapsearch -x -H ldap://127.0.0.1:3890 -b "DC=corp,DC=example" -s base >/dev/null 2>&1; then
+if ! ldapsearch -x -H ldaps://127.0.0.1:6360 -b "DC=corp,DC=example" -s base >/dev/null 2>&1; then
   rm -rf "$ad"; mkdir -p "$ad/data"
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=127.0.0.1" -addext "subjectAltName=IP:127.0.0.1" \
+    -keyout "$ad/tls.key" -out "$ad/tls.crt" 2>/dev/null
+  cp "$ad/tls.crt" /usr/local/share/ca-certificates/catchecker-ad.crt
+  update-ca-certificates >/dev/null 2>&1
   cat > "$ad/slapd.conf" <<CONF
 include /etc/ldap/schema/core.schema
 include /etc/ldap/schema/cosine.schema
@@ -34,11 +41,13 @@ suffix "DC=corp,DC=example"
 rootdn "CN=catchecker,DC=corp,DC=example"
 rootpw catchecker
 directory $ad/data
+TLSCertificateFile $ad/tls.crt
+TLSCertificateKeyFile $ad/tls.key
 CONF
   /usr/sbin/slapadd -f "$ad/slapd.conf" -l "$stubs/ad/sample.ldif" -q
-  /usr/sbin/slapd -f "$ad/slapd.conf" -h ldap://127.0.0.1:3890/ </dev/null >/dev/null 2>&1
+  /usr/sbin/slapd -f "$ad/slapd.conf" -h ldaps://127.0.0.1:6360/ </dev/null >/dev/null 2>&1
   for i in $(seq 50); do
-    ldapsearch -x -H ldap://127.0.0.1:3890 -b "DC=corp,DC=example" -s base >/dev/null 2>&1 && break
+    ldapsearch -x -H ldaps://127.0.0.1:6360 -b "DC=corp,DC=example" -s base >/dev/null 2>&1 && break
     sleep 0.2
   done
 fi

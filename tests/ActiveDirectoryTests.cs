@@ -33,7 +33,7 @@ namespace CatChecker.TestLibrary.Tests
         [Fact]
         public void queriesFailWithTheLdapErrorWhenNoServerAnswers()
         {
-            Settings.whileReplaced("directory", "value=\"3890\"", "value=\"3891\"", () =>
+            Settings.whileReplaced("directory", "value=\"6360\"", "value=\"6361\"", () =>
             {
                 TestResult result = new Jobs(StandInHosts.sample).run(TestList.activeDirectoryAvailability, "activeDirectory", "TestADAvailability");
                 Assert.Equal(state.ERROR, result.state);

@@ -10,7 +10,7 @@ using CatChecker.Library;
 namespace CatChecker.ServicesLibrary
 {
     /// <summary>
-    /// Fragt das Active Directory per LDAP nach dem Computerobjekt des zu prüfenden Rechners;
+    /// Fragt das Active Directory per LDAP über TLS (LDAPS) nach dem Computerobjekt des zu prüfenden Rechners;
     /// Server, Basis-DN und Anmeldekonto stehen in conf/directory.xml
     /// </summary>
     public class ADService
@@ -41,6 +41,7 @@ namespace CatChecker.ServicesLibrary
                 using (LdapConnection connection = new LdapConnection(server, new NetworkCredential(directory.getItemById("ldapBindDN"), directory.getItemById("ldapBindPassword")), AuthType.Basic))
                 {
                     connection.SessionOptions.ProtocolVersion = 3;
+                    connection.SessionOptions.SecureSocketLayer = true;
                     connection.Timeout = TimeSpan.FromSeconds(10);
                     SearchRequest request = new SearchRequest(directory.getItemById("ldapBaseDN"), "(&(objectClass=computer)" + filter + ")", SearchScope.Subtree, attributes);
                     SearchResponse response = (SearchResponse)connection.SendRequest(request);
