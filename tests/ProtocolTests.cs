@@ -1,8 +1,10 @@
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 
 using CatChecker.Library.CatCheckerDataSet;
 using CatChecker.Library.StateViewer;
@@ -13,6 +15,30 @@ namespace CatChecker.TestLibrary.Tests
 {
     public class ProtocolTests
     {
+        /// <summary>
+        /// verbindet zwei TcpClients über Loopback und übergibt Sender und Empfänger
+        /// </summary>
+        private static void connected(Action<TcpClient, TcpClient> run)
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (TcpClient sender = new TcpClient())
+                {
+                    sender.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                    using (TcpClient receiver = listener.AcceptTcpClient())
+                    {
+                        run(sender, receiver);
+                    }
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
         [Fact]
         public void resultWithDataTableComesBackOverTcp()
         {
@@ -24,36 +50,39 @@ namespace CatChecker.TestLibrary.Tests
             sdu.protocolCommand = TestTierServerProtocol.protocolCommands.TCP_TESTPROZESS_RESULT;
             sdu.data = new TestResult(14, state.warn, "Version erlaubt", data, TestResultDataType.hashTable);
 
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            connected((sender, receiver) =>
             {
-                using (TcpClient sender = new TcpClient())
-                {
-                    sender.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
-                    using (TcpClient receiver = listener.AcceptTcpClient())
-                    {
-                        TestTierServerProtocolService push = new TestTierServerProtocolService(sdu, sender.GetStream());
-                        int size = push.getDataSizeForSDU(null);
-                        push.pushData(sender);
+                TestTierServerProtocolService push = new TestTierServerProtocolService(sdu, sender.GetStream());
+                int size = push.getDataSizeForSDU(null);
+                push.pushData(sender);
 
-                        TestTierServerProtocolService pull = new TestTierServerProtocolService(receiver.GetStream());
-                        TestTierServerProtocolServiceDataUnit back = pull.getData(receiver, size);
+                TestTierServerProtocolService pull = new TestTierServerProtocolService(receiver.GetStream());
+                TestTierServerProtocolServiceDataUnit back = pull.getData(receiver, size);
 
-                        Assert.Equal(TestTierServerProtocol.protocolCommands.TCP_TESTPROZESS_RESULT, back.protocolCommand);
-                        TestResult result = (TestResult)back.data;
-                        Assert.Equal(14, result.testID);
-                        Assert.Equal(state.warn, result.state);
-                        Assert.Equal("Version erlaubt", result.message);
-                        KeyValueDataTable backTable = (KeyValueDataTable)((Hashtable)result.resultData)["table"];
-                        Assert.Equal(new object[] { "Version", "4.8.0" }, backTable.Rows[0].ItemArray);
-                    }
-                }
-            }
-            finally
+                Assert.Equal(TestTierServerProtocol.protocolCommands.TCP_TESTPROZESS_RESULT, back.protocolCommand);
+                TestResult result = (TestResult)back.data;
+                Assert.Equal(14, result.testID);
+                Assert.Equal(state.warn, result.state);
+                Assert.Equal("Version erlaubt", result.message);
+                KeyValueDataTable backTable = (KeyValueDataTable)((Hashtable)result.resultData)["table"];
+                Assert.Equal(new object[] { "Version", "4.8.0" }, backTable.Rows[0].ItemArray);
+            });
+        }
+
+        [Fact]
+        public void getDataEndsWhenThePeerClosesEarly()
+        {
+            connected((sender, receiver) =>
             {
-                listener.Stop();
-            }
+                sender.GetStream().Write(new byte[10], 0, 10);
+                sender.Close();
+
+                TestTierServerProtocolService pull = new TestTierServerProtocolService(receiver.GetStream());
+                Task<TestTierServerProtocolServiceDataUnit> pulling = Task.Run(() => pull.getData(receiver, 1000));
+
+                Assert.True(((IAsyncResult)pulling).AsyncWaitHandle.WaitOne(5000));
+                Assert.True(pulling.IsFaulted);
+            });
         }
 
         [Fact]

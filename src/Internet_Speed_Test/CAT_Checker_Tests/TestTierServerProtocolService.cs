@@ -120,7 +120,7 @@ namespace CatChecker.TestLibrary
                     memoryStream.Write(buffer, 0, bytesRead);
                 } while (_stream.DataAvailable);
                 System.Threading.Thread.Sleep(50);
-            } while (totalBytes < recieveSize);
+            } while (totalBytes < recieveSize && bytesRead > 0);
             memoryStream.Position = 0;
             returnedSDU = (TestTierServerProtocolServiceDataUnit)binaryFormatter.Deserialize(memoryStream);
 
