@@ -97,6 +97,16 @@ namespace CatChecker.TestLibrary.Tests
 
             TestResult both = runOnRegistry(withDatDate("catsmuc0108", 30, "8.7.0.570"), TestList.registryMcAfeeVS, "TestMcAfeeVS");
             Assert.StartsWith("Antivir Version (8.7.0.570) und DAT-Datei Alter", both.message);
+
+            string noDatDate = StandInHosts.create("catsmuc0113", document =>
+                StandInHosts.element(document, "//key[contains(@path,'VIRUSCAN')]/value[@name='DatDate']").SetAttribute("name", "DatVersion"));
+            TestResult withoutDate = runOnRegistry(noDatDate, TestList.registryMcAfeeVS, "TestMcAfeeVS");
+            Assert.Equal(state.ERR, withoutDate.state);
+            Assert.Equal("Keine Daten vorhanden", withoutDate.message);
+
+            string noPlugin = StandInHosts.create("catsmuc0114", document =>
+                StandInHosts.element(document, "//key[contains(@path,'VIRUSCAN')]").SetAttribute("path", "SOFTWARE\\Network Associates\\ePolicy Orchestrator\\Application Plugins\\EPOAGENT"));
+            Assert.Equal("Keine Daten vorhanden", runOnRegistry(noPlugin, TestList.registryMcAfeeVS, "TestMcAfeeVS").message);
         }
 
         [Fact]

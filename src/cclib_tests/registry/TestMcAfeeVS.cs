@@ -142,11 +142,11 @@ namespace CatChecker.TestLibrary.registry
                         }
                     }
 
-                    DateTime datDate = new DateTime(int.Parse(datdate.Substring(0,4)), int.Parse(datdate.Substring(4,2)), int.Parse(datdate.Substring(6,2)));
+                    DateTime datDate = datdate == null ? DateTime.MinValue : new DateTime(int.Parse(datdate.Substring(0,4)), int.Parse(datdate.Substring(4,2)), int.Parse(datdate.Substring(6,2)));
 
                     var datAge = (DateTime.Now - datDate).TotalDays;
 
-                    if (result.Count > 0)
+                    if (result.Count > 0 && datdate != null)
                     {
                         value = dt;
                         int maxAgeThreshold = int.Parse(cp.getItemById("datAge").ToString());
