@@ -161,6 +161,8 @@ namespace CatChecker.TestLibrary.Tests
             DataRow escript = ((DataTable)((Hashtable)off.resultData)["servicesData"]).Select("Name = 'eScript'")[0];
             Assert.Equal("Manual (SOLL: auto)", escript["StartMode"]);
             Assert.Equal("NOK", escript["Status"]);
+            TestResult withoutConstraint = new Jobs(manual).run(TestList.wmiServices, "wmi", "TestServices");
+            Assert.Equal(off.message, withoutConstraint.message);
 
             string unknownVersion = StandInHosts.create("catsmuc0112", document =>
             {

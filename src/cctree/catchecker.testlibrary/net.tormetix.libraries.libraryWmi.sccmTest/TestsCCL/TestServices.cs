@@ -158,7 +158,7 @@ namespace CatChecker.TestLibrary.wmi
                     List<Hashtable> nonValueConstraintItemList = new List<Hashtable>();
                     if (clientVersionString != null)
                     {
-                        if(_constraintTestResult.state == StateViewer.state.ok && !String.IsNullOrEmpty(clientVersionString))
+                        if((_constraintTestResult == null || _constraintTestResult.state == StateViewer.state.ok) && !String.IsNullOrEmpty(clientVersionString))
                         {
                             // Check clientversion via conf file
                             if (ACClientVersionService.isClientVersionKnown(clientVersionString))
