@@ -40,7 +40,7 @@ namespace CatChecker.TestLibrary.Tests
             string stopped = StandInHosts.create("catsmuc0101", document =>
                 StandInHosts.element(document, "//Win32_Service[@Name='RemoteRegistry']").SetAttribute("Started", "False"));
             TestResult notStarted = new Jobs(stopped).run(TestList.registryRemoteRegistryAvailability, "registry", "TestRemoteRegistryAvailability");
-            Assert.Equal(state.undefined, notStarted.state);
+            Assert.Equal(state.ERR, notStarted.state);
             Assert.Equal("Fehler: Dienst RemoteRegistry nicht gestartet", notStarted.message);
 
             string missing = StandInHosts.create("catsmuc0102", document =>

@@ -105,6 +105,7 @@ namespace CatChecker.TestLibrary.registry
                 } else
                 {
                     message = "Fehler: " + LastError;
+                    _state = CatChecker.Library.StateViewer.state.ERR;
                 }
             }
             catch (Exception ex)
