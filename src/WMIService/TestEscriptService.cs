@@ -171,7 +171,7 @@ namespace CatChecker.TestLibrary.wmi
             }
             finally
             {
-                this._logger.log(CatChecker.Library.Log.LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# Test beendet...");
+                this.log(CatChecker.Library.Log.LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(this._id, this._state, msg, results, TestResultDataType.hashTable);
                 if (null != _testResult)
                 {

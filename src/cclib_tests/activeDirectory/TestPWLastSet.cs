@@ -83,7 +83,7 @@ namespace CatChecker.TestLibrary.activeDirectory
             }
             finally
             {
-                _logger.log(LoggerLogType.Type.info, "#" + GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.info, "#" + GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, message, ht, TestResultDataType.hashTable);
                 if (_testResult != null)
                     testDone(this, _testResult);

@@ -116,7 +116,7 @@ namespace CatChecker.TestLibrary.registry
             }
             finally
             {
-                _logger.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, message, value, TestResultDataType.hashTable);
                 if (testDone != null)
                 {

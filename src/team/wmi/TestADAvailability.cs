@@ -114,7 +114,7 @@ namespace CatChecker.TestLibrary.activeDirectory
             }
             finally
             {
-                _logger.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, errText, null, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

@@ -121,7 +121,7 @@ namespace CatChecker.TestLibrary.registry
             }
             finally
             {
-                this._logger.log(Log.LoggerLogType.Type.Info, "#" + GetType().Name + "# Test beendet...");
+                this.log(Log.LoggerLogType.Type.Info, "#" + GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(this._id, this._state, message, data, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

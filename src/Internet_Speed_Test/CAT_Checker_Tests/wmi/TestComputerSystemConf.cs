@@ -143,7 +143,7 @@ namespace CatChecker.TestLibrary.wmi
             }
             finally
             {
-                this._logger.log(LoggerLogType.Type.Info, "#" + GetType().Name + "# Test beendet...");
+                this.log(LoggerLogType.Type.Info, "#" + GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(this._id, this._state, message, data, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

@@ -119,7 +119,7 @@ namespace CatChecker.TestLibrary.activeDirectory
             }
             finally
             {
-                _logger.log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# Test beendet...");
+                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, Message, resultObj, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

@@ -146,7 +146,7 @@ namespace CatChecker.TestLibrary.activeDirectory
             }
             finally
             {
-                _logger.log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# Test beendet...");
+                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, Message, resultHT, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

@@ -117,12 +117,12 @@ namespace CatChecker.TestLibrary.wmi
             catch (Exception ex)
             {
                 _message = ex.Message;
-                _logger.log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Fehler: " + ex.Message + "; " + ex.ToString());
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Fehler: " + ex.Message + "; " + ex.ToString());
                 _state = state._failed;
             }
             finally
             {
-                _logger.log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, _message, _content, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

@@ -123,7 +123,7 @@ namespace CatChecker.TestLibrary.wmi
             }
             finally
             {
-                _logger.log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, _message, _content, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

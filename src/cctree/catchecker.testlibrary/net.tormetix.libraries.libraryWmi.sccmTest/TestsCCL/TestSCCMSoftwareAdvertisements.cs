@@ -169,7 +169,7 @@ namespace CatChecker.TestLibrary.wmi
             }
             finally
             {
-                _logger.log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# Test beendet...");
 
                 _testResult = new TestResult(_id, _state, message, testResultOutput, TestResultDataType.hashTable);
 
