@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 
 using CatChecker.Example;
@@ -16,6 +17,16 @@ namespace CatChecker.TestLibrary.Tests
         private readonly List<TestTierConfigurationEntry> _exampleTests = TestProcess.readConfiguration(Path.Combine(AppContext.BaseDirectory, "tests.xml"));
         private readonly TestSetup _setup = TestProcess.createSetup(StandInHosts.sample, "", "", "");
         private readonly Dictionary<int, TestResult> _results = new Dictionary<int, TestResult>();
+
+        [Fact]
+        public void dataTablesAreTaggedAsDataGrid()
+        {
+            foreach (TestTierConfigurationEntry entry in _exampleTests)
+            {
+                TestResult result = TestProcess.runTest(entry, _setup, _results);
+                Assert.True((result.resultData is DataTable ? TestResultDataType.dataGrid : TestResultDataType.hashTable) == result.resultDataType, entry.testClass);
+            }
+        }
 
         [Fact]
         public void everyTestReportsItsResultWithoutALogger()

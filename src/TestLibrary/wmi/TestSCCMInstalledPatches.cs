@@ -154,7 +154,7 @@ namespace CatChecker.TestLibrary.wmi
             finally
             {
                 log(LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# Test beendet...");
-                _testResult = new TestResult(_id, _state, resultMessage, testResultObject, TestResultDataType.hashTable);
+                _testResult = new TestResult(_id, _state, resultMessage, testResultObject, TestResultDataType.dataGrid);
                 if (_testResult != null)
                 {
                     testDone(this, _testResult);

@@ -193,7 +193,7 @@ namespace CatChecker.TestLibrary.registry
 			{
 				log( LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# Test beendet..." );
 
-				this._testResult = new TestResult(this._id, _state, strResult, returnItem, TestResultDataType.hashTable );
+				this._testResult = new TestResult(this._id, _state, strResult, returnItem, TestResultDataType.dataGrid );
 				if (this._testResult != null)
 				{
 					testDone( this, (TestResult)this._testResult );

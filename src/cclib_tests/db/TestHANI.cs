@@ -115,7 +115,7 @@ namespace CatChecker.TestLibrary.db
             finally
             {
                 log(LoggerLogType.Type.info, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + message);
-                _testResult = new TestResult(_id, _state, message, reObj, TestResultDataType.hashTable);
+                _testResult = new TestResult(_id, _state, message, reObj, TestResultDataType.dataGrid);
                 if (_testResult != null)
                     testDone(this, _testResult);
             }

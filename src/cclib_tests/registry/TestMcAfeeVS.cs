@@ -197,7 +197,7 @@ namespace CatChecker.TestLibrary.registry
             finally
             {
                 log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
-                _testResult = new TestResult(_id, _state, message, value, TestResultDataType.hashTable);
+                _testResult = new TestResult(_id, _state, message, value, TestResultDataType.dataGrid);
                 if (testDone != null)
                 {
                     testDone(this, _testResult);

@@ -205,7 +205,7 @@ namespace CatChecker.TestLibrary.activeDirectory
             finally
             {
                 log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
-                _testResult = new TestResult(_id, _state, errText, o, TestResultDataType.hashTable);
+                _testResult = new TestResult(_id, _state, errText, o, TestResultDataType.dataGrid);
                 if (_testResult != null)
                 {
                     this._testDone.Invoke(this, _testResult);

@@ -122,7 +122,7 @@ namespace CatChecker.TestLibrary.registry
             finally
             {
                 this.log(Log.LoggerLogType.Type.Info, "#" + GetType().Name + "# Test beendet...");
-                _testResult = new TestResult(this._id, this._state, message, data, TestResultDataType.hashTable);
+                _testResult = new TestResult(this._id, this._state, message, data, TestResultDataType.dataGrid);
                 if (_testResult != null)
                 {
                     testDone(this, _testResult);

@@ -124,7 +124,7 @@ namespace CatChecker.TestLibrary.wmi
             finally
             {
                 log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Test beendet...");
-                _testResult = new TestResult(_id, _state, _message, _content, TestResultDataType.hashTable);
+                _testResult = new TestResult(_id, _state, _message, _content, TestResultDataType.dataGrid);
                 if (_testResult != null)
                 {
                     testDoneEventList(this, _testResult);

@@ -183,7 +183,7 @@ namespace CatChecker.TestLibrary.wmi
             {
                 log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# Test beendet...");
 
-                _testResult = new TestResult(_id, _state, message, testResultOutput, TestResultDataType.hashTable);
+                _testResult = new TestResult(_id, _state, message, testResultOutput, TestResultDataType.dataGrid);
 
                 if(_testResult != null)
                 {
