@@ -184,6 +184,18 @@ namespace CatChecker.TestLibrary.Tests
                 Assert.Equal(expected[i], table.Rows[i]["Type"]);
                 Assert.IsType<DateTime>(table.Rows[i]["TimeGenerated"]);
             }
+
+            string withoutTexts = StandInHosts.create("catsmuc0202", document =>
+            {
+                foreach (XmlElement logEvent in document.SelectNodes("//Win32_NTLogEvent"))
+                {
+                    logEvent.RemoveAttribute("Message");
+                    logEvent.RemoveAttribute("CategoryString");
+                }
+            });
+            TestResult untranslated = runOnWmi(withoutTexts, TestList.wmiEventLogApplication, testClass);
+            Assert.Equal(state.ok, untranslated.state);
+            Assert.Equal("", ((EventLogDataTable)untranslated.resultData).Rows[0]["CategoryString"]);
         }
     }
 }

@@ -101,8 +101,8 @@ namespace CatChecker.TestLibrary.wmi
                             _item["SourceName"].ToString(),
                             _item["EventCode"].ToString(),
                             _item["EventIdentifier"].ToString(),
-                            _item["Message"].ToString(),
-                            _item["CategoryString"].ToString()
+                            Convert.ToString(_item["Message"]),
+                            Convert.ToString(_item["CategoryString"])
                         });
                     }
                     _content = _en;
