@@ -40,21 +40,21 @@ namespace CatChecker.TestLibrary.Tests
             Assert.Equal("GeräteID konnte nicht extrahiert werden! Kein Gerät mit dem Namen 'catsmuc9999' gefunden!", none.message);
         }
 
+        private static void noConnectionWhileReplaced(string oldSetting, string newSetting)
+        {
+            Settings.whileReplaced("basisinfo", oldSetting, newSetting, () =>
+            {
+                TestResult result = runHani(StandInHosts.sample);
+                Assert.Equal(state.WARNING, result.state);
+                Assert.Equal("Datenbankverbindung zu hanidb.example konnte nicht aufgebaut werden!", result.message);
+            });
+        }
+
         [Fact]
         public void noDatabaseAnsweringOrAWrongPasswordIsAWarning()
         {
-            Settings.whileReplaced("basisinfo", "value=\"127.0.0.1\"", "value=\"nohost.invalid\"", () =>
-            {
-                TestResult result = runHani(StandInHosts.sample);
-                Assert.Equal(state.WARNING, result.state);
-                Assert.Equal("Datenbankverbindung zu hanidb.example konnte nicht aufgebaut werden!", result.message);
-            });
-            Settings.whileReplaced("basisinfo", "value=\"&lt;db-password&gt;\"", "value=\"falsch\"", () =>
-            {
-                TestResult result = runHani(StandInHosts.sample);
-                Assert.Equal(state.WARNING, result.state);
-                Assert.Equal("Datenbankverbindung zu hanidb.example konnte nicht aufgebaut werden!", result.message);
-            });
+            noConnectionWhileReplaced("value=\"127.0.0.1\"", "value=\"nohost.invalid\"");
+            noConnectionWhileReplaced("value=\"&lt;db-password&gt;\"", "value=\"falsch\"");
         }
     }
 }
