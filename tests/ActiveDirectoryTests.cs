@@ -23,10 +23,10 @@ namespace CatChecker.TestLibrary.Tests
         public void adAvailabilityFindsTheComputerObject()
         {
             TestResult found = new Jobs(StandInHosts.sample).run(TestList.activeDirectoryAvailability, "activeDirectory", "TestADAvailability");
-            Assert.Equal(state.SUCCESS, found.state);
+            Assert.Equal(state.ok, found.state);
 
             TestResult missing = new Jobs("catsmuc9999").run(TestList.activeDirectoryAvailability, "activeDirectory", "TestADAvailability");
-            Assert.Equal(state.ERROR, missing.state);
+            Assert.Equal(state.error, missing.state);
             Assert.Equal("System in AD/ARS NICHT existent.", missing.message);
         }
 
@@ -36,7 +36,7 @@ namespace CatChecker.TestLibrary.Tests
             Settings.whileReplaced("directory", "value=\"6360\"", "value=\"6361\"", () =>
             {
                 TestResult result = new Jobs(StandInHosts.sample).run(TestList.activeDirectoryAvailability, "activeDirectory", "TestADAvailability");
-                Assert.Equal(state.ERROR, result.state);
+                Assert.Equal(state.error, result.state);
                 Assert.Equal("The LDAP server is unavailable.", result.message);
             });
         }
@@ -46,7 +46,7 @@ namespace CatChecker.TestLibrary.Tests
         {
             TestResult result = runOnAD(StandInHosts.sample, TestList.activeDirectoryPfad, "TestADPfad");
 
-            Assert.Equal(state.SUCCESS, result.state);
+            Assert.Equal(state.ok, result.state);
             Assert.Equal("..\\ MU \\ Computer \\ CN=CATSMUC4711", result.message);
         }
 
@@ -55,7 +55,7 @@ namespace CatChecker.TestLibrary.Tests
         {
             TestResult result = runOnAD(StandInHosts.sample, TestList.activeDirectoryGroups, "TestGroups");
 
-            Assert.Equal(state.SUCCESS, result.state);
+            Assert.Equal(state.ok, result.state);
             List<string> rows = new List<string>();
             foreach (DataRow row in ((DataTable)result.resultData).Rows)
             {
@@ -80,7 +80,7 @@ namespace CatChecker.TestLibrary.Tests
         {
             TestResult result = new Jobs(StandInHosts.sample).run(TestList.activeDirectoryPWLastSet, "activeDirectory", "TestPWLastSet");
 
-            Assert.Equal(state.OK, result.state);
+            Assert.Equal(state.ok, result.state);
             Assert.Equal(new DateTime(2025, 11, 29, 9, 0, 0, DateTimeKind.Utc).ToLocalTime().ToString(), result.message);
         }
 
@@ -88,11 +88,11 @@ namespace CatChecker.TestLibrary.Tests
         public void ouOfACatSystemOrAWarningForOthers()
         {
             TestResult cat = new Jobs(StandInHosts.sample).run(TestList.activeDirectoryOU, "activeDirectory", "TestOU");
-            Assert.Equal(state.OK, cat.state);
+            Assert.Equal(state.ok, cat.state);
             Assert.Equal("MU", cat.message);
 
             TestResult office = new Jobs("offimuc0042").run(TestList.activeDirectoryOU, "activeDirectory", "TestOU");
-            Assert.Equal(state.WARNING, office.state);
+            Assert.Equal(state.warn, office.state);
             Assert.StartsWith("!!! SYSTEM KEIN CAT GERÄT !!! ", office.message);
         }
 

@@ -20,7 +20,7 @@ namespace CatChecker.TestLibrary.Tests
             File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "conf", _name + ".xml"),
                 "<conf>" +
                 "<item id=\"datAge\" value=\"7\" />" +
-                "<item id=\"space\"><criteria value=\"10\" state=\"ok\" /><criteria value=\"0\" state=\"error\" /><criteria value=\"5\" state=\"WARNING\" /></item>" +
+                "<item id=\"space\"><criteria value=\"10\" state=\"ok\" /><criteria value=\"0\" state=\"error\" /><criteria value=\"5\" state=\"WARN\" /></item>" +
                 "<nonvalueitem logFileType=\"System\" showError=\"true\" />" +
                 "<nonvalueitem logFileType=\"Security\" showError=\"false\" />" +
                 "</conf>");

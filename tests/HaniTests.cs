@@ -21,7 +21,7 @@ namespace CatChecker.TestLibrary.Tests
         {
             TestResult result = runHani(StandInHosts.sample);
 
-            Assert.Equal(state.OK, result.state);
+            Assert.Equal(state.ok, result.state);
             DataTable table = (DataTable)result.resultData;
             Assert.Equal(new object[] { "Geräte-Modell", "ESPRIMO P958" }, table.Rows[3].ItemArray);
             Assert.Equal(new object[] { "HANI-Status", "in Betrieb" }, table.Rows[7].ItemArray);
@@ -32,11 +32,11 @@ namespace CatChecker.TestLibrary.Tests
         public void severalOrNoRecordsAreWarnings()
         {
             TestResult several = runHani("catsmuc0815.corp.example");
-            Assert.Equal(state.MINOR, several.state);
+            Assert.Equal(state.warn, several.state);
             Assert.Equal(42, ((DataTable)several.resultData).Rows.Count);
 
             TestResult none = runHani("catsmuc9999");
-            Assert.Equal(state.WARNING, none.state);
+            Assert.Equal(state.warn, none.state);
             Assert.Equal("GeräteID konnte nicht extrahiert werden! Kein Gerät mit dem Namen 'catsmuc9999' gefunden!", none.message);
         }
 
@@ -45,7 +45,7 @@ namespace CatChecker.TestLibrary.Tests
             Settings.whileReplaced("basisinfo", oldSetting, newSetting, () =>
             {
                 TestResult result = runHani(StandInHosts.sample);
-                Assert.Equal(state.WARNING, result.state);
+                Assert.Equal(state.warn, result.state);
                 Assert.Equal("Datenbankverbindung zu hanidb.example konnte nicht aufgebaut werden!", result.message);
             });
         }

@@ -15,7 +15,7 @@ namespace CatChecker.TestLibrary.Tests
         {
             TestResult result = new Jobs("localhost").run(TestList.externalDnsLookup, "external", "TestDNSLookup");
 
-            Assert.Equal(state.NORMAL, result.state);
+            Assert.Equal(state.ok, result.state);
             Hashtable data = (Hashtable)result.resultData;
             Assert.Equal("localhost", data["resolvedHostname"]);
             Assert.Equal("127.0.0.1", data["resolvedAddress"]);
@@ -26,7 +26,7 @@ namespace CatChecker.TestLibrary.Tests
         {
             TestResult result = new Jobs("nohost.invalid").run(TestList.externalDnsLookup, "external", "TestDNSLookup");
 
-            Assert.Equal(state.FAILED, result.state);
+            Assert.Equal(state.error, result.state);
             Assert.Empty((Hashtable)result.resultData);
             Assert.False(string.IsNullOrEmpty(result.message));
         }
@@ -36,7 +36,7 @@ namespace CatChecker.TestLibrary.Tests
         {
             TestResult result = new Jobs("localhost").runAfter(TestList.externalDnsLookup, "external", "TestDNSLookup", TestList.externalPing, "external", "TestPing");
 
-            Assert.Equal(state.NORMAL, result.state);
+            Assert.Equal(state.ok, result.state);
             Assert.Equal("127.0.0.1", ((Hashtable)result.resultData)["resolvedAddress"]);
         }
 
@@ -47,7 +47,7 @@ namespace CatChecker.TestLibrary.Tests
             TestResult dns = jobs.run(TestList.externalDnsLookup, "external", "TestDNSLookup");
             TestResult result = jobs.run(TestList.externalPing, "external", "TestPing", TestList.externalDnsLookup);
 
-            Assert.Equal(state.FAILED, result.state);
+            Assert.Equal(state.error, result.state);
             Assert.Equal(dns.message, result.message);
         }
 
@@ -58,7 +58,7 @@ namespace CatChecker.TestLibrary.Tests
             jobs.run(TestList.externalDnsLookup, "external", "TestDNSLookup");
 
             TestResult refused = jobs.run(TestList.externalSocketConnect, "external", "TestSocketConnect", TestList.externalDnsLookup);
-            Assert.Equal(state.FAILED, refused.state);
+            Assert.Equal(state.error, refused.state);
             Assert.Equal("Keine Verbindung auf die Ports 137, 138, 139 möglich", refused.message);
 
             TcpListener listener = new TcpListener(IPAddress.Loopback, 139);
@@ -66,7 +66,7 @@ namespace CatChecker.TestLibrary.Tests
             try
             {
                 TestResult reached = jobs.run(TestList.externalSocketConnect, "external", "TestSocketConnect", TestList.externalDnsLookup);
-                Assert.Equal(state.NORMAL, reached.state);
+                Assert.Equal(state.ok, reached.state);
                 Assert.Equal("Verbindung auf Port 139 erfolgreich", reached.message);
             }
             finally
@@ -80,7 +80,7 @@ namespace CatChecker.TestLibrary.Tests
         {
             TestResult result = new Jobs("localhost").run(TestList.externalSocketConnect, "external", "TestSocketConnect");
 
-            Assert.Equal(state.FAILED, result.state);
+            Assert.Equal(state.error, result.state);
             Assert.Equal("Keine IP-Adresse vorhanden (Wert: localhost)", result.message);
         }
     }

@@ -34,13 +34,13 @@ namespace CatChecker.TestLibrary.Tests
         public void remoteRegistryAvailabilityNeedsTheRunningService()
         {
             TestResult available = new Jobs(StandInHosts.sample).run(TestList.registryRemoteRegistryAvailability, "registry", "TestRemoteRegistryAvailability");
-            Assert.Equal(state.OK, available.state);
+            Assert.Equal(state.ok, available.state);
             Assert.Equal("Registry Verbindung <ok>", available.message);
 
             string stopped = StandInHosts.create("catsmuc0101", document =>
                 StandInHosts.element(document, "//Win32_Service[@Name='RemoteRegistry']").SetAttribute("Started", "False"));
             TestResult notStarted = new Jobs(stopped).run(TestList.registryRemoteRegistryAvailability, "registry", "TestRemoteRegistryAvailability");
-            Assert.Equal(state.ERR, notStarted.state);
+            Assert.Equal(state.error, notStarted.state);
             Assert.Equal("Fehler: Dienst RemoteRegistry nicht gestartet", notStarted.message);
 
             string missing = StandInHosts.create("catsmuc0102", document =>
@@ -86,13 +86,13 @@ namespace CatChecker.TestLibrary.Tests
         public void mcAfeeVirusScanChecksVersionAndDatAge()
         {
             TestResult current = runOnRegistry(withDatDate("catsmuc0106", 1, "8.8.0.2024"), TestList.registryMcAfeeVS, "TestMcAfeeVS");
-            Assert.Equal(state.OK, current.state);
+            Assert.Equal(state.ok, current.state);
             DataTable table = (DataTable)current.resultData;
             Assert.Equal(3, table.Rows.Count);
             Assert.Empty(table.Select("Key = 'Uninstall Command'"));
 
             TestResult outdated = runOnRegistry(withDatDate("catsmuc0107", 30, "8.8.0.2024"), TestList.registryMcAfeeVS, "TestMcAfeeVS");
-            Assert.Equal(state.ERR, outdated.state);
+            Assert.Equal(state.error, outdated.state);
             Assert.StartsWith("Antivir DAT-Datei ist älter als 7", outdated.message);
 
             TestResult both = runOnRegistry(withDatDate("catsmuc0108", 30, "8.7.0.570"), TestList.registryMcAfeeVS, "TestMcAfeeVS");
@@ -101,7 +101,7 @@ namespace CatChecker.TestLibrary.Tests
             string noDatDate = StandInHosts.create("catsmuc0113", document =>
                 StandInHosts.element(document, "//key[contains(@path,'VIRUSCAN')]/value[@name='DatDate']").SetAttribute("name", "DatVersion"));
             TestResult withoutDate = runOnRegistry(noDatDate, TestList.registryMcAfeeVS, "TestMcAfeeVS");
-            Assert.Equal(state.ERR, withoutDate.state);
+            Assert.Equal(state.error, withoutDate.state);
             Assert.Equal("Keine Daten vorhanden", withoutDate.message);
 
             string noPlugin = StandInHosts.create("catsmuc0114", document =>
@@ -116,7 +116,7 @@ namespace CatChecker.TestLibrary.Tests
 
             string old = StandInHosts.create("catsmuc0109", document => setValue(document, "HOSTIPS_8000", "Version", "7.0.0.1200"));
             TestResult notAllowed = runOnRegistry(old, TestList.registryMcAfeeHIP, "TestMcAfeeHIP");
-            Assert.Equal(state.ERR, notAllowed.state);
+            Assert.Equal(state.error, notAllowed.state);
             Assert.Equal("Version '7.0.0.1200' des HIP ist NICHT erlaubt!", notAllowed.message);
         }
 

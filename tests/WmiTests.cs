@@ -20,10 +20,10 @@ namespace CatChecker.TestLibrary.Tests
         [Fact]
         public void wmiAvailabilityIsGreenForTheSampleHostAndRedWithoutHost()
         {
-            Assert.Equal(state.green, new Jobs(StandInHosts.sample).run(TestList.wmiAvailability, "wmi", "TestWmiAvailability").state);
+            Assert.Equal(state.ok, new Jobs(StandInHosts.sample).run(TestList.wmiAvailability, "wmi", "TestWmiAvailability").state);
 
             TestResult missing = new Jobs("nosuchpc").run(TestList.wmiAvailability, "wmi", "TestWmiAvailability");
-            Assert.Equal(state.red, missing.state);
+            Assert.Equal(state.error, missing.state);
             Assert.Equal("The RPC server is unavailable. (Exception from HRESULT: 0x800706BA) - " + Environment.UserDomainName + "\\" + Environment.UserName, missing.message);
         }
 
@@ -68,7 +68,7 @@ namespace CatChecker.TestLibrary.Tests
         public void computerSystemTypeComparesHostNameWithPCSystemType()
         {
             TestResult desktop = runOnWmi(StandInHosts.sample, TestList.wmiComputerSystemType, "TestComputerSystemType");
-            Assert.Equal(state.green, desktop.state);
+            Assert.Equal(state.ok, desktop.state);
             Assert.Equal("Desktop", desktop.message);
 
             string laptop = StandInHosts.create("catsmul0007", document =>
@@ -76,7 +76,7 @@ namespace CatChecker.TestLibrary.Tests
             Assert.Equal("Laptop", runOnWmi(laptop, TestList.wmiComputerSystemType, "TestComputerSystemType").message);
 
             string mismatch = StandInHosts.create("catsmul0008", document => { });
-            Assert.Equal(state.red, runOnWmi(mismatch, TestList.wmiComputerSystemType, "TestComputerSystemType").state);
+            Assert.Equal(state.error, runOnWmi(mismatch, TestList.wmiComputerSystemType, "TestComputerSystemType").state);
 
             string unknown = StandInHosts.create("catsmuc0009", document =>
                 StandInHosts.element(document, "//Win32_ComputerSystem").RemoveAttribute("PCSystemType"));
@@ -88,7 +88,7 @@ namespace CatChecker.TestLibrary.Tests
         [Fact]
         public void dokukameraAmongUsbDevicesIsAnError()
         {
-            Assert.Equal(state.green, runOnWmi(StandInHosts.sample, TestList.wmiDokukamera, "TestDokukamera").state);
+            Assert.Equal(state.ok, runOnWmi(StandInHosts.sample, TestList.wmiDokukamera, "TestDokukamera").state);
 
             string withCamera = StandInHosts.create("catsmuc0010", document =>
             {
@@ -97,7 +97,7 @@ namespace CatChecker.TestLibrary.Tests
                 StandInHosts.element(document, "//wmi").AppendChild(camera);
             });
             TestResult result = runOnWmi(withCamera, TestList.wmiDokukamera, "TestDokukamera");
-            Assert.Equal(state.red, result.state);
+            Assert.Equal(state.error, result.state);
             Assert.Equal("Dokukamera angeschlossen.", result.message);
         }
 
@@ -110,7 +110,7 @@ namespace CatChecker.TestLibrary.Tests
         public void escriptServiceMustRunOnDesktopsOnly()
         {
             TestResult started = runEscript(StandInHosts.sample);
-            Assert.Equal(state.green, started.state);
+            Assert.Equal(state.ok, started.state);
             Assert.Equal("Dienst verfügbar  und gestartet", started.message);
 
             string stopped = StandInHosts.create("catsmuc0011", document =>
@@ -127,7 +127,7 @@ namespace CatChecker.TestLibrary.Tests
             string laptop = StandInHosts.create("catsmul0013", document =>
                 StandInHosts.element(document, "//Win32_ComputerSystem").SetAttribute("PCSystemType", "2"));
             TestResult onLaptop = runEscript(laptop);
-            Assert.Equal(state.red, onLaptop.state);
+            Assert.Equal(state.error, onLaptop.state);
             Assert.EndsWith("; Dienst auf Laptop <Fehler>", onLaptop.message);
         }
 

@@ -92,25 +92,25 @@ namespace CatChecker.TestLibrary.activeDirectory
                     if (ht.Count > 0)
                     {
                         errText = "System in AD/ARS existent.";
-                        _state = state.SUCCESS;
+                        _state = state.ok;
                     }
                     else
                     {
                         errText = "System in AD/ARS NICHT existent.";
-                        _state = state.ERROR;
+                        _state = state.error;
                     }
                 }
                 else
                 {
                     errText = s.lastQueryStatus;
-                    _state = state.ERROR;
+                    _state = state.error;
                 }
             }
             catch (Exception e)
             {
                 errText = e.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + e.ToString());
-                _state = state.ERROR;
+                _state = state.error;
             }
             finally
             {

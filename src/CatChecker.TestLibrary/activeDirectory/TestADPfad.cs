@@ -93,7 +93,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                     if (_constraintTestResult != null)
                     {
                         // if a constraint has been configured.... test it !
-                        if (_constraintTestResult.state != state.SUCCESS)
+                        if (_constraintTestResult.state != state.ok)
                         {
                             throw new Exception(_constraintTestResult.message);
                         }
@@ -109,19 +109,19 @@ namespace CatChecker.TestLibrary.activeDirectory
                 if (s.lastQueryOK == true)
                 {
                     errText = sADPath_Output;
-                    _state = state.SUCCESS;
+                    _state = state.ok;
                 }
                 else
                 {
                     errText = "";
-                    _state = state.ERROR;
+                    _state = state.error;
                 }
             }
             catch (Exception e)
             {
                 errText = e.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + e.ToString());
-                _state = state.ERROR;
+                _state = state.error;
             }
             finally
             {

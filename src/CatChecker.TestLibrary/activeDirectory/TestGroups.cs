@@ -96,7 +96,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                     if (_constraintTestResult != null)
                     {
                         // if a constraint has been configured.... test it !
-                        if (_constraintTestResult.state != state.SUCCESS)
+                        if (_constraintTestResult.state != state.ok)
                         {
                             throw new Exception(_constraintTestResult.message);
                         }
@@ -182,25 +182,25 @@ namespace CatChecker.TestLibrary.activeDirectory
                 {
                     if (list_ADGroups.Count > 0)
                     {
-                        _state = state.SUCCESS;
+                        _state = state.ok;
                     }
                     else
                     {
-                        _state = state.ERROR;
+                        _state = state.error;
                     }
                     o = tbl;
                 }
                 else
                 {
                     errText = s.lastQueryStatus;
-                    _state = state.ERROR;
+                    _state = state.error;
                 }
             }
             catch (Exception e)
             {
                 errText = e.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + e.ToString());
-                _state = state.ERROR;
+                _state = state.error;
             }
             finally
             {

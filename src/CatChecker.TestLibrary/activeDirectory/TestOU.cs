@@ -48,7 +48,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                 {
                     if (_constraintTestResult != null)
                     {
-                        if (_constraintTestResult.state != state.OK)
+                        if (_constraintTestResult.state != state.ok)
                             throw new Exception(_constraintTestResult.message);
                     }
                 }
@@ -67,7 +67,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                         if (distinguishedName.Contains(xcp.getItemById("catSystemADFilter")))
                         {
                             message = ou;
-                            _state = state.OK;
+                            _state = state.ok;
                         }
                         else
                         {
@@ -77,26 +77,26 @@ namespace CatChecker.TestLibrary.activeDirectory
                             string sluo = "..\\ " + Functions.implodeArray(strArr, " \\ ");
                             message = "!!! SYSTEM KEIN CAT GERÄT !!! " + sluo;
 
-                            _state = state.WARNING;
+                            _state = state.warn;
                         }
                     }
                     else
                     {
                         message = "System nicht im ActiveDirectory gefunden";
-                        _state = state.WARNING;
+                        _state = state.warn;
                     }
                 }
                 else
                 {
                     message = "Fehler in ActiveDirectory Abfrage: " + ad.lastQueryStatus;
-                    _state = state.WARNING;
+                    _state = state.warn;
                 }
             }
             catch (Exception ex)
             {
                 message = ex.Message;
                 log(LoggerLogType.Type.error, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = state.WARNING;
+                _state = state.warn;
             }
             finally
             {

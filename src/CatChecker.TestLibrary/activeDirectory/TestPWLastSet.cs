@@ -48,7 +48,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                 {
                     if (_constraintTestResult != null)
                     {
-                        if (_constraintTestResult.state != state.OK)
+                        if (_constraintTestResult.state != state.ok)
                             throw new Exception(_constraintTestResult.message);
                     }
                 }
@@ -60,18 +60,18 @@ namespace CatChecker.TestLibrary.activeDirectory
                     if (htAdQuery.Count > 0)
                     {
                         message = Functions.getDateTimeFromLargeInteger((Int64)htAdQuery["pwdlastset"]).ToString();
-                        _state = state.OK;
+                        _state = state.ok;
                     }
                     else
                     {
                         message = "System nicht im ActiveDirectory gefunden";
-                        _state = state.WARNING;
+                        _state = state.warn;
                     }
                 }
                 else
                 {
                     message = ad.lastQueryStatus;
-                    _state = state.WARNING;
+                    _state = state.warn;
                 }
 
             }
@@ -79,7 +79,7 @@ namespace CatChecker.TestLibrary.activeDirectory
             {
                 message = ex.Message;
                 log(LoggerLogType.Type.error, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = state.WARNING;
+                _state = state.warn;
             }
             finally
             {

@@ -87,30 +87,30 @@ namespace CatChecker.TestLibrary.db
                     if (htRet.Count > 1)
                     {
                         message = "GeräteID wurde erfolgreich abgefragt! (WARNUNG: Mehrere Datensätze in HANI)";
-                        _state = state.MINOR;
+                        _state = state.warn;
                     }
                     else if (htRet.Count == 1)
                     {
                         message = "GeräteID wurde erfolgreich abgefragt! (1 Datensatz in HANI)";
-                        _state = state.OK;
+                        _state = state.ok;
                     }
                     else
                     {
                         message = "GeräteID konnte nicht extrahiert werden! Kein Gerät mit dem Namen '" + Functions.getDomainlessHost(_testSetup.hostName) + "' gefunden!";
-                        _state = state.WARNING;
+                        _state = state.warn;
                     }
                 }
                 else
                 {
                     message = "Datenbankverbindung zu hanidb.example konnte nicht aufgebaut werden!";
-                    _state = state.WARNING;
+                    _state = state.warn;
                 }
             }
             catch (Exception ex)
             {
                 message = ex.Message;
                 log(LoggerLogType.Type.error, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = state.WARNING;
+                _state = state.warn;
             }
             finally
             {

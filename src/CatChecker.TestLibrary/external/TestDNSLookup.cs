@@ -86,16 +86,16 @@ namespace CatChecker.TestLibrary.external {
 		if (lookup.resolveSuccessfull == true) {
 		    resultData.Add (RESOLVED_HOSTNAME, lookup.resolvedHost);
 		    resultData.Add (RESOLVED_ADDRESS, lookup.resolvedIP.ToString());
-                    this._state = StateViewer.state.NORMAL;
+                    this._state = StateViewer.state.ok;
 		}
 		else {
-                    this._state = StateViewer.state.FAILED;
+                    this._state = StateViewer.state.error;
 		}
             }
             catch (Exception e) {
                 response = e.Message;
                 this.log(LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + e.ToString());
-                this._state = StateViewer.state.FAILED;
+                this._state = StateViewer.state.error;
             }
             finally {
                 this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Test beendet...");

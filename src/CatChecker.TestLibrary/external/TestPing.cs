@@ -82,7 +82,7 @@ namespace CatChecker.TestLibrary.external {
 
 		if (this._testConfiguration.constraintID > 0) {
     		    if (this._constraintTestResult != null) {
-            		if (this._constraintTestResult.state != StateViewer.state.NORMAL) {
+            		if (this._constraintTestResult.state != StateViewer.state.ok) {
                 	    throw new Exception(this._constraintTestResult.message);
                 	}
     		    }
@@ -120,16 +120,16 @@ namespace CatChecker.TestLibrary.external {
 
 		if (status == IPStatus.Success) {
 		    resultData.Add (RESOLVED_ADDRESS, p.resolvedAddress);
-                    this._state = StateViewer.state.NORMAL;
+                    this._state = StateViewer.state.ok;
 		}
 		else {
-                    this._state = StateViewer.state.FAILED;
+                    this._state = StateViewer.state.error;
 		}
             }
             catch (Exception e) {
                 response = e.Message;
                 this.log(LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + e.ToString());
-                this._state = StateViewer.state.FAILED;
+                this._state = StateViewer.state.error;
             }
             finally {
                 this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Test beendet...");

@@ -82,7 +82,7 @@ namespace CatChecker.TestLibrary.external {
 
 		if (this._testConfiguration.constraintID > 0) {
     		    if (this._constraintTestResult != null) {
-            		if (this._constraintTestResult.state != StateViewer.state.NORMAL) {
+            		if (this._constraintTestResult.state != StateViewer.state.ok) {
                 	    throw new Exception(this._constraintTestResult.message);
                 	}
     		    }
@@ -125,22 +125,22 @@ namespace CatChecker.TestLibrary.external {
 
 	            if (found) {
 		        response = "Task: " + taskFound + " vorhanden";
-	                this._state = StateViewer.state.NORMAL;
+	                this._state = StateViewer.state.ok;
 	            }
 	            else {
 		        response = "Shutdown Task NICHT vorhanden";
-	                this._state = StateViewer.state.FAILED;
+	                this._state = StateViewer.state.error;
 	            }
 		}
 		else {
 		    response = "Zugriff nicht möglich";
-		    this._state = StateViewer.state.FAILED;
+		    this._state = StateViewer.state.error;
 		}
             }
             catch (Exception e) {
                 response = e.Message;
                 this.log(LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + e.ToString());
-                this._state = StateViewer.state.FAILED;
+                this._state = StateViewer.state.error;
             }
             finally {
                 this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Test beendet...");

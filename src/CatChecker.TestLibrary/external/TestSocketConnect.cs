@@ -80,7 +80,7 @@ namespace CatChecker.TestLibrary.external {
 
 		if (this._testConfiguration.constraintID > 0) {
     		    if (this._constraintTestResult != null) {
-            		if (this._constraintTestResult.state != StateViewer.state.NORMAL) {
+            		if (this._constraintTestResult.state != StateViewer.state.ok) {
                 	    throw new Exception(this._constraintTestResult.message);
                 	}
     		    }
@@ -115,23 +115,23 @@ Console.WriteLine("im thread " + hostname);
 		if (!String.IsNullOrEmpty(hostname) & Functions.isIPAddress(hostname)) {
         	    if (sc.runSC(hostname) == true) {
 	    		response = "Verbindung auf Port " + sc.reachedPort + " erfolgreich";
-	                this._state = StateViewer.state.NORMAL;
+	                this._state = StateViewer.state.ok;
 	            }
             	    else {
 	    		response = "Keine Verbindung auf die Ports 137, 138, 139 möglich";
-	                this._state = StateViewer.state.FAILED;
+	                this._state = StateViewer.state.error;
 	            }
 	        }
 	        else {
 	    	    response = "Keine IP-Adresse vorhanden (Wert: " + hostname + ")";
-	            this._state = StateViewer.state.FAILED;
+	            this._state = StateViewer.state.error;
 	        }
 	    
             }
             catch (Exception e) {
                 response = e.Message;
                 this.log(LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + e.ToString());
-                this._state = StateViewer.state.FAILED;
+                this._state = StateViewer.state.error;
             }
             finally {
                 this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Test beendet...");

@@ -141,7 +141,7 @@ namespace CatChecker.TestLibrary.registry
 						if (v.Key.Equals("Version")) version = v.Value.ToString();
 					}
 					bool foundItem = false;
-					state foundItemState = state.na;
+					state foundItemState = state.undefined;
 					if (!string.IsNullOrEmpty(version))
 					{ 
 						XMLConfParser primeParser = new XMLConfParser("mcafee", true);

@@ -73,7 +73,7 @@ namespace CatChecker.TestLibrary.registry
                         {
                             if (_constraintTestResult != null)
                             {
-                                if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.OK)
+                                if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.ok)
                                 {
                                     throw new Exception(_constraintTestResult.message);
                                 }
@@ -124,7 +124,7 @@ namespace CatChecker.TestLibrary.registry
                     }
                     
                     bool versionOK = false;
-                    CatChecker.Library.StateViewer.state resultState = CatChecker.Library.StateViewer.state.NoState;
+                    CatChecker.Library.StateViewer.state resultState = CatChecker.Library.StateViewer.state.undefined;
 
                     if (!string.IsNullOrEmpty(version))
                     {
@@ -151,26 +151,26 @@ namespace CatChecker.TestLibrary.registry
                         else
                         {
                             message = string.Format("Version '{0}' des HIP ist NICHT erlaubt!", version);
-                            _state = CatChecker.Library.StateViewer.state.ERR;
+                            _state = CatChecker.Library.StateViewer.state.error;
                         }
                     }
                     else
                     {
                         message = "Keine Daten vorhanden";
-                        _state = CatChecker.Library.StateViewer.state.ERR;
+                        _state = CatChecker.Library.StateViewer.state.error;
                     }
                 }
                 else
                 {
                     message = "Registry kann nicht geöffnet werden";
-                    _state = CatChecker.Library.StateViewer.state.ERR;
+                    _state = CatChecker.Library.StateViewer.state.error;
                 }
             }
             catch (Exception ex)
             {
                 message = ex.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = CatChecker.Library.StateViewer.state.ERR;
+                _state = CatChecker.Library.StateViewer.state.error;
             }
             finally
             {

@@ -73,7 +73,7 @@ namespace CatChecker.TestLibrary.registry
                         {
                             if (_constraintTestResult != null)
                             {
-                                if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.OK)
+                                if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.ok)
                                 {
                                     throw new Exception(_constraintTestResult.message);
                                 }
@@ -126,7 +126,7 @@ namespace CatChecker.TestLibrary.registry
 
                     CatChecker.Library.XMLConfParser cp = new CatChecker.Library.XMLConfParser("mcafee", true);
                     bool versionOK = false;
-                    CatChecker.Library.StateViewer.state resultState = CatChecker.Library.StateViewer.state.NoState;
+                    CatChecker.Library.StateViewer.state resultState = CatChecker.Library.StateViewer.state.undefined;
 
                     if (!string.IsNullOrEmpty(version))
                     {
@@ -154,12 +154,12 @@ namespace CatChecker.TestLibrary.registry
                         {
                             message = string.Format("Antivir Version ({0}) und DAT-Datei Alter ({1:0.##} Tage) NICHT OK!",
                                 version, datAge);
-                            _state = CatChecker.Library.StateViewer.state.ERR;
+                            _state = CatChecker.Library.StateViewer.state.error;
                         }
                         else if (datAge > maxAgeThreshold)
                         {
                             message = string.Format("Antivir DAT-Datei ist älter als {0} ({1:0.##} Tage alt) Tage!",maxAgeThreshold, datAge);
-                            _state = CatChecker.Library.StateViewer.state.ERR;
+                            _state = CatChecker.Library.StateViewer.state.error;
                         }
                         else if (!versionOK)
                         {
@@ -173,26 +173,26 @@ namespace CatChecker.TestLibrary.registry
                             if (!resultState.Equals(_state))
                                 _state = resultState;
                             else
-                                _state = CatChecker.Library.StateViewer.state.OK;
+                                _state = CatChecker.Library.StateViewer.state.ok;
                         }
                     }
                     else
                     {
                         message = "Keine Daten vorhanden";
-                        _state = CatChecker.Library.StateViewer.state.ERR;
+                        _state = CatChecker.Library.StateViewer.state.error;
                     }
                 }
                 else
                 {
                     message = "Registry kann nicht geöffnet werden";
-                    _state = CatChecker.Library.StateViewer.state.ERR;
+                    _state = CatChecker.Library.StateViewer.state.error;
                 }
             }
             catch (Exception ex)
             {
                 message = ex.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = CatChecker.Library.StateViewer.state.ERR;
+                _state = CatChecker.Library.StateViewer.state.error;
             }
             finally
             {

@@ -67,7 +67,7 @@ namespace CatChecker.TestLibrary.registry
                         {
                             if (_constraintTestResult != null)
                             {
-                                if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.OK)
+                                if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.ok)
                                 {
                                     throw new Exception(_constraintTestResult.message);
                                 }
@@ -95,24 +95,24 @@ namespace CatChecker.TestLibrary.registry
                     {
                         object value2 = service.GetValue("ASAPVER");
                         message = "Registry Verbindung <ok>";
-                        _state = CatChecker.Library.StateViewer.state.OK;
+                        _state = CatChecker.Library.StateViewer.state.ok;
                     } else
                     {
                         message = "Keine Daten vorhanden";
-                        _state = CatChecker.Library.StateViewer.state.ERR;
+                        _state = CatChecker.Library.StateViewer.state.error;
                     }
 
                 } else
                 {
                     message = "Fehler: " + LastError;
-                    _state = CatChecker.Library.StateViewer.state.ERR;
+                    _state = CatChecker.Library.StateViewer.state.error;
                 }
             }
             catch (Exception ex)
             {
                 message = ex.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = CatChecker.Library.StateViewer.state.ERR;
+                _state = CatChecker.Library.StateViewer.state.error;
             }
             finally
             {

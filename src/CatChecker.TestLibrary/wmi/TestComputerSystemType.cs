@@ -84,7 +84,7 @@ namespace CatChecker.TestLibrary.wmi
                     if (null != this._constraintTestResult)
                     {
                         // Abgebrochen wegen Abhängigkeit
-                        if (TestState.ST_OK_GREEN != this._constraintTestResult.state)
+                        if (TestState.ok != this._constraintTestResult.state)
                         {
                             throw new Exception(this._constraintTestResult.message);
                         }
@@ -119,35 +119,35 @@ namespace CatChecker.TestLibrary.wmi
                     if (istHostname.Equals("c") & soll.ToLower().Equals("desktop"))
                     {
                         msg = "Desktop";
-                        _state = TestState.ST_OK_GREEN;
+                        _state = TestState.ok;
                     }
                     else if (istHostname.Equals("l") & soll.ToLower().Equals("mobile"))
                     {
                         msg = "Laptop";
-                        _state = TestState.ST_OK_GREEN;
+                        _state = TestState.ok;
                     }
                     else if (soll.ToLower().Contains("wert nicht"))
                     {
                         msg = "PCSystemType aus WMI nicht ermittelbar.";
-                        _state = TestState.ST_WARNING_YELLOW;
+                        _state = TestState.warn;
                     }
                     else
                     {
                         msg = "Typ des Hostnamens und der Eigenschaft PCSystemType aus WMI stimmen nicht überein";
-                        _state = TestState.ST_ERROR_RED;
+                        _state = TestState.error;
                     }
                 }
                 else
                 {
                     msg = myWmiService.connectionError;
-                    _state = TestState.ST_ERROR_RED;
+                    _state = TestState.error;
                 }
             }
             catch (Exception ex)
             {
                 msg = ex.Message;
                 this.log(CatChecker.Library.Log.LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + ex.ToString());
-                this._state = TestState.ST_ERROR_RED;
+                this._state = TestState.error;
             }
             finally
             {

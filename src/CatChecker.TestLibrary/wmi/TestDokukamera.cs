@@ -84,7 +84,7 @@ namespace CatChecker.TestLibrary.wmi
                 {
                     if (null != this._constraintTestResult)
                     {
-                        if (TestState.ST_OK_GREEN != this._constraintTestResult.state)
+                        if (TestState.ok != this._constraintTestResult.state)
                         {
                             throw new Exception("Test N/A (Nicht in BZ Gruppe)");
                         }
@@ -132,25 +132,25 @@ namespace CatChecker.TestLibrary.wmi
                     if (found)
                     {
                         msg = "Dokukamera angeschlossen.";
-                        _state = TestState.ST_ERROR_RED; //Status als Fehler, da nicht vorgesehen!
+                        _state = TestState.error; //Status als Fehler, da nicht vorgesehen!
                     }
                     else
                     {
                         msg = "Keine Dokukamera gefunden";
-                        _state = TestState.ST_OK_GREEN; //Dokukamera ist nicht vorhanden sollte so sein
+                        _state = TestState.ok; //Dokukamera ist nicht vorhanden sollte so sein
                     }
                 }
                 else
                 {
                     msg = myWmiService.connectionError;
-                    _state = TestState.ST_ERROR_RED;
+                    _state = TestState.error;
                 }
             }
             catch (Exception ex)
             {
                 msg = ex.Message;
                 this.log(CatChecker.Library.Log.LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + ex.ToString());
-                this._state = TestState.ST_ERROR_RED;
+                this._state = TestState.error;
             }
             finally
             {

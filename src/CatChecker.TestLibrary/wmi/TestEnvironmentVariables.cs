@@ -95,7 +95,7 @@ namespace CatChecker.TestLibrary.wmi
                     {
                         // Abgebrochen wegen Abhängigkeit
 
-                        if (TestState.ST_OK_GREEN != this._constraintTestResult.state)
+                        if (TestState.ok != this._constraintTestResult.state)
                         {
                             throw new Exception(this._constraintTestResult.message);
                         }
@@ -138,13 +138,13 @@ namespace CatChecker.TestLibrary.wmi
 
                     msg = "WMI Verbindung <ok>";
                     results.Add(ENVIRONMENT_DATA, dt);
-                    _state = TestState.ST_OK_GREEN;
+                    _state = TestState.ok;
                 }
                 else
                 {
                     msg = myWmiService.connectionError;
                     results.Add(ENVIRONMENT_DATA, new CatCheckerDataSet.EnvironmentDataTable());
-                    _state = TestState.ST_ERROR_RED;
+                    _state = TestState.error;
                 }
 
 
@@ -153,7 +153,7 @@ namespace CatChecker.TestLibrary.wmi
             {
                 msg = ex.Message;
                 this.log(CatChecker.Library.Log.LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + ex.ToString());
-                this._state = TestState.ST_ERROR_RED;
+                this._state = TestState.error;
             }
             finally
             {

@@ -86,7 +86,7 @@ namespace CatChecker.TestLibrary.wmi
                 {
                     if (null != this._constraintTestResult)
                     {
-                        if (TestState.ST_OK_GREEN != this._constraintTestResult.state)
+                        if (TestState.ok != this._constraintTestResult.state)
                         {
                             throw new Exception("Test N/A (Nicht in BZ Gruppe)");
                         }
@@ -126,11 +126,11 @@ namespace CatChecker.TestLibrary.wmi
                         if (int.Parse(myService["ProcessId"].ToString()) > 0 & Boolean.Parse(myService["Started"].ToString()))
                         {
                             serviceState += " und gestartet";
-                            _state = TestState.ST_OK_GREEN;
+                            _state = TestState.ok;
                         }
                         else
                         {
-                            _state = TestState.ST_WARNING_YELLOW;
+                            _state = TestState.warn;
                             serviceState += " und nicht gestartet";
                         }
 
@@ -138,12 +138,12 @@ namespace CatChecker.TestLibrary.wmi
                         {
                             if (_constraintTestResult.message.ToString().ToLower().Contains("nicht ermittelbar"))
                             {
-                                _state = TestState.ST_WARNING_YELLOW;
+                                _state = TestState.warn;
                                 serviceState += "; Systemtyp nicht ermittelbar";
                             }
                             else if (false == _constraintTestResult.message.ToString().ToLower().Equals("desktop"))
                             {
-                                _state = TestState.ST_ERROR_RED;
+                                _state = TestState.error;
                                 serviceState += "; Dienst auf Laptop <Fehler>";
                             }
                         }
@@ -153,13 +153,13 @@ namespace CatChecker.TestLibrary.wmi
                     else
                     {
                         msg = "eScript Dienst nicht gefunden";
-                        _state = TestState.ST_ERROR_RED;
+                        _state = TestState.error;
                     }
                 }
                 else
                 {
                     msg = myWmiService.connectionError;
-                    _state = TestState.ST_ERROR_RED;
+                    _state = TestState.error;
                 }
 
             }
@@ -167,7 +167,7 @@ namespace CatChecker.TestLibrary.wmi
             {
                 msg = ex.Message;
                 this.log(CatChecker.Library.Log.LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + ex.ToString());
-                this._state = TestState.ST_ERROR_RED;
+                this._state = TestState.error;
             }
             finally
             {

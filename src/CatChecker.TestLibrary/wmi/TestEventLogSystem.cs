@@ -13,7 +13,7 @@ namespace CatChecker.TestLibrary.wmi
     public class TestEventLogSystem : ITest
     {
         int _id;
-        state _state = state._initial;
+        state _state = state.undefined;
         testDoneEventHandler testDoneEventList;
         TestResult _testResult = null;
         TestSetup _testSetup = null;
@@ -50,7 +50,7 @@ namespace CatChecker.TestLibrary.wmi
 
                 if (_testConfiguration.constraintID > 0)
                 {
-                    if (_constraintTestResult != null && _constraintTestResult.state != state._okay) throw new Exception(_constraintTestResult.message);
+                    if (_constraintTestResult != null && _constraintTestResult.state != state.ok) throw new Exception(_constraintTestResult.message);
                 }
 
                 LoginItem windowsAccount = _testSetup.loginItem;
@@ -107,19 +107,19 @@ namespace CatChecker.TestLibrary.wmi
                     }
                     _content = _en;
                     _message = _result.Count + " Logeinträge gefunden.";
-                    _state = state._okay;
+                    _state = state.ok;
                 }
                 else
                 {
                     _message = _wmiS.connectionError;
-                    _state = state._failed;
+                    _state = state.error;
                 }
             }
             catch (Exception ex)
             {
                 _message = ex.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = state._failed;
+                _state = state.error;
             }
             finally
             {

@@ -100,7 +100,7 @@ namespace CatChecker.TestLibrary.wmi
                 {
                     if (_constraintTestResult != null)
                     {
-                        if (_constraintTestResult.state != state.STATE_OK)
+                        if (_constraintTestResult.state != state.ok)
                         {
                             throw new Exception(_constraintTestResult.message);
                         }
@@ -146,19 +146,19 @@ namespace CatChecker.TestLibrary.wmi
                     testResultHashTable.Add(FREE_SYSTEM_PARTITION_SPACE_STATE, xmlConf.checkStateProperty(FREE_SYSTEM_PARTITION_SPACE, freeSpaceGB));
                     testResultHashTable.Add(FREE_SYSTEM_PARTITION_SPACE, freeSystemPartitionSpace);
 
-                    _state = state.STATE_OK;                    
+                    _state = state.ok;                    
                 }
                 else
                 {
                     resultMessage = wmiService.connectionError + " - " + WindowsIdentity.GetCurrent().Name;
-                    _state = state.STATE_ERROR;
+                    _state = state.error;
                 }                
             }
             catch(Exception ex)
             {
                 resultMessage = ex.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = state.STATE_ERROR;
+                _state = state.error;
             }
             finally
             {

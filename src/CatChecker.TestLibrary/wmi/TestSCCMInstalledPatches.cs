@@ -93,7 +93,7 @@ namespace CatChecker.TestLibrary.wmi
                 {
                     if (_constraintTestResult != null)
                     {
-                        if (_constraintTestResult.state != state.STATE_OK)
+                        if (_constraintTestResult.state != state.ok)
                         {
                             throw new Exception(_constraintTestResult.message);
                         }
@@ -137,19 +137,19 @@ namespace CatChecker.TestLibrary.wmi
                     
                     testResultObject = ausgabeTabelle;
                     resultMessage = wmiResultList.Count + " Updates/Patches im System gefunden";
-                    _state = state.STATE_OK;
+                    _state = state.ok;
                 }
                 else
                 {
                     resultMessage = wmiService.connectionError;
-                    _state = state.STATE_ERROR;
+                    _state = state.error;
                 }                
             }
             catch(Exception ex)
             {
                 resultMessage = ex.Message;
                 log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = state.STATE_ERROR;
+                _state = state.error;
             }
             finally
             {

@@ -21,7 +21,7 @@ namespace CatChecker.TestLibrary.wmi
         private TestTierConfigurationEntry _testConfiguration = null;
         private TestResult _constraintTestResult = null;
 
-        private StateViewer.state _state = StateViewer.state.idle;
+        private StateViewer.state _state = StateViewer.state.undefined;
 
         private CatChecker.Library.Log.ILogger _logger = null;
 

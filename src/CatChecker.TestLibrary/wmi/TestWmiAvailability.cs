@@ -87,7 +87,7 @@ namespace CatChecker.TestLibrary.wmi
                 {
                     if (null != _constraintTestResult)
                     {
-                        if (Library.StateViewer.state.green != _constraintTestResult.state)
+                        if (Library.StateViewer.state.ok != _constraintTestResult.state)
                         // do not start test
                         {
                             throw new Exception(_constraintTestResult.message);
@@ -116,20 +116,20 @@ namespace CatChecker.TestLibrary.wmi
                 if (wmi.isConnected)
                 {
                     message = "WMI Service erreichbar";
-                    _state = Library.StateViewer.state.green;
+                    _state = Library.StateViewer.state.ok;
                 }
                 else
                 {
                     message = wmi.connectionError + " - " + System.Security.Principal.WindowsIdentity.GetCurrent().Name;
 
-                    _state = Library.StateViewer.state.red;
+                    _state = Library.StateViewer.state.error;
                 }
             }
             catch (Exception ex)
             {
                 message = ex.Message;
                 log(Library.Log.LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
-                _state = Library.StateViewer.state.red;
+                _state = Library.StateViewer.state.error;
             }
             finally
             {
