@@ -5,21 +5,14 @@ namespace CatChecker.Library.Log
     public class LoggerLogType
     {
         /// <summary>
-        /// Protokollstufen; gleichbedeutende Namen haben denselben Wert
+        /// Protokollstufen
         /// </summary>
         public enum Type
         {
             DEBUG = 0,
-            Debug = DEBUG,
             INFO = 1,
-            Info = INFO,
-            info = INFO,
-            NORMAL = INFO,
-            LOG = INFO,
             ERROR = 2,
-            Error = ERROR,
-            error = ERROR,
-            fatal = 3
+            FATAL = 3
         }
     }
 

@@ -54,20 +54,20 @@ namespace CatChecker.TestLibrary.activeDirectory
 
             try
             {
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# Starting test ...");
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Starting test ...");
 
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# TestID:    " + _testConfiguration.testID);
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# Category:  " + _testConfiguration.category);
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# Class:     " + _testConfiguration.testClass);
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID:    " + _testConfiguration.testID);
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Category:  " + _testConfiguration.category);
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Class:     " + _testConfiguration.testClass);
 
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# TestSetup:");
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# - hostName:        " + _testSetup.hostName);
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# - loginItem.pass:  " + "********");
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestSetup:");
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - hostName:        " + _testSetup.hostName);
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.pass:  " + "********");
 
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
 
                 if (_testConfiguration.constraintID > 0)
                 {
@@ -141,12 +141,12 @@ namespace CatChecker.TestLibrary.activeDirectory
             catch (Exception ex)
             {
                 Message = ex.Message;
-                log(CatChecker.Library.Log.LoggerLogType.Type.fatal, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
+                log(CatChecker.Library.Log.LoggerLogType.Type.FATAL, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
                 _state = StateViewer.state.warn;
             }
             finally
             {
-                log(CatChecker.Library.Log.LoggerLogType.Type.info, "#" + this.GetType().Name + "# Test beendet...");
+                log(CatChecker.Library.Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, Message, resultHT, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

@@ -33,17 +33,17 @@ namespace CatChecker.TestLibrary.activeDirectory
             string message = "";
             try
             {
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# Starting test ...");
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# TestID:    " + _testConfiguration.testID);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# Category:  " + _testConfiguration.category);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# Class:     " + _testConfiguration.testClass);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# TestSetup:");
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - hostName:        " + _testSetup.hostName);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - loginItem.pass:  ********");
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# TestID: " + _testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# Starting test ...");
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# TestID:    " + _testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# Category:  " + _testConfiguration.category);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# Class:     " + _testConfiguration.testClass);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# TestSetup:");
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - hostName:        " + _testSetup.hostName);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - loginItem.pass:  ********");
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# TestID: " + _testConfiguration.testID);
                 if (_testConfiguration.constraintID > 0)
                 {
                     if (_constraintTestResult != null)
@@ -78,12 +78,12 @@ namespace CatChecker.TestLibrary.activeDirectory
             catch (Exception ex)
             {
                 message = ex.Message;
-                log(LoggerLogType.Type.error, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
+                log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
                 _state = state.warn;
             }
             finally
             {
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, message, ht, TestResultDataType.hashTable);
                 if (_testResult != null)
                     testDone(this, _testResult);

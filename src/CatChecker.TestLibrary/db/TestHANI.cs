@@ -36,17 +36,17 @@ namespace CatChecker.TestLibrary.db
             string message = "";
             try
             {
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# Starting test ...");
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# TestID:    " + _testConfiguration.testID);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# Category:  " + _testConfiguration.category);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# Class:     " + _testConfiguration.testClass);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# TestSetup:");
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - hostName:        " + _testSetup.hostName);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# - loginItem.pass:  ********");
-                log(LoggerLogType.Type.info, "#" + GetType().Name + "# TestID: " + _testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# Starting test ...");
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# TestID:    " + _testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# Category:  " + _testConfiguration.category);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# Class:     " + _testConfiguration.testClass);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# TestSetup:");
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - hostName:        " + _testSetup.hostName);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# - loginItem.pass:  ********");
+                log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# TestID: " + _testConfiguration.testID);
                 
                 XMLConfParser xcp = new XMLConfParser("basisinfo", false);
                 IOdbcConnection odb = ODBCConFactory.createConnection(connectionType.mssql, "terequestP250", xcp.getItemById("haniDBHost"), xcp.getItemById("haniDBUser"), xcp.getItemById("haniDBPassword"));
@@ -109,12 +109,12 @@ namespace CatChecker.TestLibrary.db
             catch (Exception ex)
             {
                 message = ex.Message;
-                log(LoggerLogType.Type.error, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
+                log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
                 _state = state.warn;
             }
             finally
             {
-                log(LoggerLogType.Type.info, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + message);
+                log(LoggerLogType.Type.INFO, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + message);
                 _testResult = new TestResult(_id, _state, message, reObj, TestResultDataType.dataGrid);
                 if (_testResult != null)
                     testDone(this, _testResult);

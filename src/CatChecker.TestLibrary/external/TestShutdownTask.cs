@@ -68,17 +68,17 @@ namespace CatChecker.TestLibrary.external {
 	    Hashtable resultData = new Hashtable();
 
             try {
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Starting test ...");
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# TestID:    " + this._testConfiguration.testID);
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Category:  " + this._testConfiguration.category);
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Class:     " + this._testConfiguration.testClass);
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# TestSetup:");
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - connectRemote:   " + this._testSetup.connectRemote);
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - hostName:        " + this._testSetup.hostName);
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - loginItem.user:  " + this._testSetup.loginItem.user);
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - loginItem.domain:" + this._testSetup.loginItem.domain);
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# - loginItem.pass:  " + (String.IsNullOrEmpty(this._testSetup.loginItem.pass) ? "" : "********"));
-            this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# TestID: " + this._testConfiguration.testID);
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Starting test ...");
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID:    " + this._testConfiguration.testID);
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Category:  " + this._testConfiguration.category);
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Class:     " + this._testConfiguration.testClass);
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestSetup:");
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - connectRemote:   " + this._testSetup.connectRemote);
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - hostName:        " + this._testSetup.hostName);
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.user:  " + this._testSetup.loginItem.user);
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.domain:" + this._testSetup.loginItem.domain);
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.pass:  " + (String.IsNullOrEmpty(this._testSetup.loginItem.pass) ? "" : "********"));
+            this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID: " + this._testConfiguration.testID);
 
 		if (this._testConfiguration.constraintID > 0) {
     		    if (this._constraintTestResult != null) {
@@ -143,7 +143,7 @@ namespace CatChecker.TestLibrary.external {
                 this._state = StateViewer.state.error;
             }
             finally {
-                this.log(LoggerLogType.Type.NORMAL, "#" + this.GetType().Name + "# Test beendet...");
+                this.log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
                 this._testResult = new TestResult(this._id, this._state, response, resultData, TestResultDataType.hashTable);
                 if (this._testResult != null && this.testDone != null)
                     this.testDone(this, this._testResult);

@@ -70,17 +70,17 @@ namespace CatChecker.TestLibrary.registry
             string message = "";
             try
             {
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# Starting test ...");
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# TestID:    " + _testConfiguration.testID);
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# Category:  " + _testConfiguration.category);
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# Class:     " + _testConfiguration.testClass);
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# TestSetup:");
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - hostName:        " + _testSetup.hostName);
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - loginItem.pass:  " + (string.IsNullOrEmpty(_testSetup.loginItem.pass) ? "" : "********"));
-                log(Log.LoggerLogType.Type.Info, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Starting test ...");
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID:    " + _testConfiguration.testID);
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Category:  " + _testConfiguration.category);
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Class:     " + _testConfiguration.testClass);
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestSetup:");
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - hostName:        " + _testSetup.hostName);
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.pass:  " + (string.IsNullOrEmpty(_testSetup.loginItem.pass) ? "" : "********"));
+                log(Log.LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
                 if (_testConfiguration.constraintID > 0)
                 {
                     if (_constraintTestResult != null)
@@ -100,10 +100,10 @@ namespace CatChecker.TestLibrary.registry
                     impersonationService.impersonateToLoginItem();
                 }
 
-                log(Log.LoggerLogType.Type.Info, "#TestUserProfile#: searching computer for profiles...");
+                log(Log.LoggerLogType.Type.INFO, "#TestUserProfile#: searching computer for profiles...");
                 List<Hashtable> profiles = RegistryService.getLoggedOnUsersFromComputer(_testSetup.hostName);
 
-                log(Log.LoggerLogType.Type.Info, "#TestUserProfile#: " + profiles.Count.ToString() + " items found.");
+                log(Log.LoggerLogType.Type.INFO, "#TestUserProfile#: " + profiles.Count.ToString() + " items found.");
                 CatCheckerDataSet.KeyValueDataTable dataTable = new CatCheckerDataSet.KeyValueDataTable();
                 foreach (Hashtable profile in profiles)
                 {
@@ -116,12 +116,12 @@ namespace CatChecker.TestLibrary.registry
             catch (Exception ex)
             {
                 message = "Fehler: " + ex.Message;
-                log(Log.LoggerLogType.Type.Error, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + ex.ToString());
+                log(Log.LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + ex.ToString());
                 _state = state.error;
             }
             finally
             {
-                this.log(Log.LoggerLogType.Type.Info, "#" + GetType().Name + "# Test beendet...");
+                this.log(Log.LoggerLogType.Type.INFO, "#" + GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(this._id, this._state, message, data, TestResultDataType.dataGrid);
                 if (_testResult != null)
                 {

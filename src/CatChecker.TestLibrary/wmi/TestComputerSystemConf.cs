@@ -78,17 +78,17 @@ namespace CatChecker.TestLibrary.wmi
             string message = "";
             try
             {
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# Starting test ...");
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# TestID:    " + this._testConfiguration.testID);
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# Category:  " + this._testConfiguration.category);
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# Class:     " + this._testConfiguration.testClass);
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# TestSetup:");
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - connectRemote:   " + this._testSetup.connectRemote);
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - hostName:        " + this._testSetup.hostName);
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - loginItem.user:  " + this._testSetup.loginItem.user);
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - loginItem.domain:" + this._testSetup.loginItem.domain);
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# - loginItem.pass:  " + (string.IsNullOrEmpty(this._testSetup.loginItem.pass) ? "" : "********"));
-                log(LoggerLogType.Type.Info, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Starting test ...");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID:    " + this._testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Category:  " + this._testConfiguration.category);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Class:     " + this._testConfiguration.testClass);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestSetup:");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - connectRemote:   " + this._testSetup.connectRemote);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - hostName:        " + this._testSetup.hostName);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.user:  " + this._testSetup.loginItem.user);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.domain:" + this._testSetup.loginItem.domain);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.pass:  " + (string.IsNullOrEmpty(this._testSetup.loginItem.pass) ? "" : "********"));
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
                 if (_testConfiguration.constraintID > 0)
                 {
                     if (_constraintTestResult != null)
@@ -138,12 +138,12 @@ namespace CatChecker.TestLibrary.wmi
             catch (Exception ex)
             {
                 message = ex.Message;
-                log(LoggerLogType.Type.Error, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + ex.ToString());
+                log(LoggerLogType.Type.ERROR, "#" + this._testConfiguration.category + "." + this._testConfiguration.testClass + " " + ex.ToString());
                 _state = state.error;
             }
             finally
             {
-                this.log(LoggerLogType.Type.Info, "#" + GetType().Name + "# Test beendet...");
+                this.log(LoggerLogType.Type.INFO, "#" + GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(this._id, this._state, message, data, TestResultDataType.hashTable);
                 if (_testResult != null)
                 {

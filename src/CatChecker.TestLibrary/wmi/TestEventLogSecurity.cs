@@ -36,17 +36,17 @@ namespace CatChecker.TestLibrary.wmi
 
             try
             {
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Starting test ...");
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# TestID:    " + _testConfiguration.testID);
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Category:  " + _testConfiguration.category);
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Class:     " + _testConfiguration.testClass);
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# TestSetup:");
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - hostName:        " + _testSetup.hostName);
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# - loginItem.pass:  " + "********");
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Starting test ...");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID:    " + _testConfiguration.testID);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Category:  " + _testConfiguration.category);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Class:     " + _testConfiguration.testClass);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestSetup:");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - connectRemote:   " + _testSetup.connectRemote);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - hostName:        " + _testSetup.hostName);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.user:  " + _testSetup.loginItem.user);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.pass:  " + "********");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
 
                 if (_testConfiguration.constraintID > 0)
                 {
@@ -92,7 +92,7 @@ namespace CatChecker.TestLibrary.wmi
                     _result = _wmiS.getEventLog(WMIService.eventLogType.Security, _showWarning, _showError, _showInformation);
 
                     EventLogDataTable _en = new EventLogDataTable();
-                    log(LoggerLogType.Type.LOG, "#TestEventLogSystem#: " + _result.Count + " items found.");
+                    log(LoggerLogType.Type.INFO, "#TestEventLogSystem#: " + _result.Count + " items found.");
                     foreach (Hashtable _item in _result)
                     {
                         _en.Rows.Add(new object[] { 
@@ -123,7 +123,7 @@ namespace CatChecker.TestLibrary.wmi
             }
             finally
             {
-                log(LoggerLogType.Type.LOG, "#" + this.GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# Test beendet...");
                 _testResult = new TestResult(_id, _state, _message, _content, TestResultDataType.dataGrid);
                 if (_testResult != null)
                 {

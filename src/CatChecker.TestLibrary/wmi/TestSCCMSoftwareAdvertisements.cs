@@ -88,18 +88,18 @@ namespace CatChecker.TestLibrary.wmi
 
             try
             {
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# Starting test ...");
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# Starting test ...");
 
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "TestID:    " + _testConfiguration.testID);
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "Category:  " + _testConfiguration.category);
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "Class:     " + _testConfiguration.testClass);
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "TestSetup:");
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "- connectRemote:   " + _testSetup.connectRemote);
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "- hostName:        " + _testSetup.hostName);
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "- loginItem.user:  " + _testSetup.loginItem.user);
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "- loginItem.domain:" + _testSetup.loginItem.domain);
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# " + "- loginItem.pass:  " + "********");
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# TestID: " + _testConfiguration.testID);
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "TestID:    " + _testConfiguration.testID);
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "Category:  " + _testConfiguration.category);
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "Class:     " + _testConfiguration.testClass);
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "TestSetup:");
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "- connectRemote:   " + _testSetup.connectRemote);
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "- hostName:        " + _testSetup.hostName);
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "- loginItem.user:  " + _testSetup.loginItem.user);
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "- loginItem.domain:" + _testSetup.loginItem.domain);
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# " + "- loginItem.pass:  " + "********");
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# TestID: " + _testConfiguration.testID);
 
                 if (_testConfiguration.constraintID > 0)
                 {
@@ -141,7 +141,7 @@ namespace CatChecker.TestLibrary.wmi
                     // Result
                     CatCheckerDataSet.SoftwareAdvertisementsDataTable t = new CatCheckerDataSet.SoftwareAdvertisementsDataTable();
 
-                    log(LoggerLogType.Type.Debug, "#TestSCCMSoftwareAdvertisements#: " + oArray.Count + " items found.");
+                    log(LoggerLogType.Type.DEBUG, "#TestSCCMSoftwareAdvertisements#: " + oArray.Count + " items found.");
 
                     foreach (Hashtable os in oArray)
                     {
@@ -163,13 +163,13 @@ namespace CatChecker.TestLibrary.wmi
             {
                 message = ex.Message;
 
-                log(LoggerLogType.Type.Error, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
+                log(LoggerLogType.Type.ERROR, "#" + _testConfiguration.category + "." + _testConfiguration.testClass + " " + ex.ToString());
 
                 _state = CatChecker.Library.StateViewer.state.error;
             }
             finally
             {
-                log(LoggerLogType.Type.Debug, "#" + GetType().Name + "# Test beendet...");
+                log(LoggerLogType.Type.DEBUG, "#" + GetType().Name + "# Test beendet...");
 
                 _testResult = new TestResult(_id, _state, message, testResultOutput, TestResultDataType.dataGrid);
 
