@@ -6,7 +6,6 @@ using CatChecker.ServicesLibrary;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Threading;
 
 namespace CatChecker.TestLibrary.wmi
 {
@@ -14,7 +13,6 @@ namespace CatChecker.TestLibrary.wmi
     {
         int _id;
         state _state = state.undefined;
-        testDoneEventHandler testDoneEventList;
         TestResult _testResult = null;
         TestSetup _testSetup = null;
         public int id { get { return _id; } }
@@ -127,38 +125,12 @@ namespace CatChecker.TestLibrary.wmi
                 _testResult = new TestResult(_id, _state, _message, _content, TestResultDataType.dataGrid);
                 if (_testResult != null)
                 {
-                    testDoneEventList(this, _testResult);
+                    testDone(this, _testResult);
                 }
             }
         }
         public state state { get { return _state; } }
-        public event testDoneEventHandler testDone
-        {
-            add
-            {
-                testDoneEventHandler handler = testDoneEventList;
-                testDoneEventHandler newHandler;
-                do
-                {
-                    newHandler = handler;
-                    testDoneEventHandler handler2 = (testDoneEventHandler)Delegate.Combine(newHandler, value);
-                    handler = Interlocked.CompareExchange(ref testDoneEventList, handler2, newHandler);
-                }
-                while (handler != newHandler);
-            }
-            remove
-            {
-                testDoneEventHandler handler = testDoneEventList;
-                testDoneEventHandler newHandler;
-                do
-                {
-                    newHandler = handler;
-                    testDoneEventHandler handler2 = (testDoneEventHandler)Delegate.Remove(newHandler, value);
-                    handler = Interlocked.CompareExchange(ref testDoneEventList, handler2, newHandler);
-                }
-                while (handler != newHandler);
-            }
-        }
+        public event testDoneEventHandler testDone;
         public TestResult testResult { get { return _testResult; } }
         public TestSetup testSetup { set { _testSetup = value; } }
     }
