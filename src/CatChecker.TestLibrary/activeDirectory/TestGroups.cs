@@ -20,7 +20,6 @@ namespace CatChecker.TestLibrary.activeDirectory
         private int _id;
 
         private state _state;
-        private testDoneEventHandler _testDone;
 
 
         private TestResult _testResult;
@@ -208,13 +207,13 @@ namespace CatChecker.TestLibrary.activeDirectory
                 _testResult = new TestResult(_id, _state, errText, o, TestResultDataType.dataGrid);
                 if (_testResult != null)
                 {
-                    this._testDone.Invoke(this, _testResult);
+                    testDone(this, _testResult);
                 }
             }
         }
 
         public state state { get { return _state; } }
-        public event testDoneEventHandler testDone { add { this._testDone = (testDoneEventHandler)Delegate.Combine(this._testDone, value); } remove { this._testDone = (testDoneEventHandler)Delegate.Remove(this._testDone, value); } }
+        public event testDoneEventHandler testDone;
         public TestResult testResult { get { return _testResult; } }
         public TestSetup testSetup { set { _testSetup = value; } }
     }
