@@ -61,17 +61,13 @@ namespace CatChecker.TestLibrary.registry
                 log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.domain:" + _testSetup.loginItem.domain);
                 log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# - loginItem.pass:  " + (string.IsNullOrEmpty(_testSetup.loginItem.pass) ? "" : "********"));
                 log(LoggerLogType.Type.INFO, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
-                {//constraint
+                if (_testConfiguration.constraintID > 0)
+                {
+                    if (_constraintTestResult != null)
                     {
-                        if (_testConfiguration.constraintID > 0)
+                        if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.ok)
                         {
-                            if (_constraintTestResult != null)
-                            {
-                                if (_constraintTestResult.state != CatChecker.Library.StateViewer.state.ok)
-                                {
-                                    throw new Exception(_constraintTestResult.message);
-                                }
-                            }
+                            throw new Exception(_constraintTestResult.message);
                         }
                     }
                 }
