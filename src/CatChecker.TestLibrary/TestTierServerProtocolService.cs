@@ -142,11 +142,11 @@ namespace CatChecker.TestLibrary
         /// </summary>
         public TestTierServerProtocol.protocolCommands protocolCommand
         {
-            get { return (TestTierServerProtocol.protocolCommands)this._protocolCommand; }
+            get { return this._protocolCommand; }
             set { this._protocolCommand = value; }
         }
         /// <summary>
-        /// Dattap data-Object to be serialized
+        /// data-Object to be serialized
         /// </summary>
         public Object data
         {

@@ -111,8 +111,7 @@ namespace CatChecker.TestLibrary.external {
     		    }
     		}
 
-		CatChecker.ServicesLibrary.Ping p = null;
-		p = new CatChecker.ServicesLibrary.Ping(hostname);
+		CatChecker.ServicesLibrary.Ping p = new CatChecker.ServicesLibrary.Ping(hostname);
 
 		IPStatus status = p.runPing("");
 

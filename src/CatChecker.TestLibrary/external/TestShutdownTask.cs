@@ -88,8 +88,7 @@ namespace CatChecker.TestLibrary.external {
     		    }
     		}
 
-                TaskScheduler.TaskScheduler taskScheduler;
-		taskScheduler = new TaskScheduler.TaskScheduler();
+                TaskScheduler.TaskScheduler taskScheduler = new TaskScheduler.TaskScheduler();
 
 		if (!String.IsNullOrEmpty(this._testSetup.loginItem.user)) {
 

@@ -132,7 +132,7 @@ namespace CatChecker.TestLibrary.registry
 				this._testResult = new TestResult(this._id, _state, strResult, result, TestResultDataType.hashTable );
 				if (this._testResult != null)
 				{
-					testDone( this, (TestResult)this._testResult );
+					testDone( this, this._testResult );
 				}
 			}
 			

@@ -139,7 +139,7 @@ namespace CatChecker.TestLibrary.registry
 				this._testResult = new TestResult(this._id, _state, strResult, result, TestResultDataType.hashTable );
 				if (this._testResult != null)
 				{
-					this.testDone( this, (TestResult)this._testResult );
+					this.testDone( this, this._testResult );
 				}
 			}
 			

@@ -196,7 +196,7 @@ namespace CatChecker.TestLibrary.registry
 				this._testResult = new TestResult(this._id, _state, strResult, returnItem, TestResultDataType.dataGrid );
 				if (this._testResult != null)
 				{
-					testDone( this, (TestResult)this._testResult );
+					testDone( this, this._testResult );
 				}
 			}
 			

@@ -111,7 +111,7 @@ namespace CatChecker.TestLibrary.registry
                 }
                 message = profiles.Count.ToString() + " User Profile gefunden.";
                 this._state = state.ok;
-                data = (Object)dataTable;
+                data = dataTable;
             }
             catch (Exception ex)
             {

@@ -115,7 +115,7 @@ namespace CatChecker.TestLibrary.wmi
                 if (true == myWmiService.isConnected)
                 {
                     soll = myWmiService.getComputerSystemType();
-                    String istHostname = _testSetup.hostName.ToString().ToLower().Substring(6, 1);
+                    String istHostname = _testSetup.hostName.ToLower().Substring(6, 1);
                     if (istHostname.Equals("c") & soll.ToLower().Equals("desktop"))
                     {
                         msg = "Desktop";

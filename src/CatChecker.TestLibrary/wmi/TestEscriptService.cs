@@ -136,12 +136,12 @@ namespace CatChecker.TestLibrary.wmi
 
                         if (null != _constraintTestResult)
                         {
-                            if (_constraintTestResult.message.ToString().ToLower().Contains("nicht ermittelbar"))
+                            if (_constraintTestResult.message.ToLower().Contains("nicht ermittelbar"))
                             {
                                 _state = TestState.warn;
                                 serviceState += "; Systemtyp nicht ermittelbar";
                             }
-                            else if (false == _constraintTestResult.message.ToString().ToLower().Equals("desktop"))
+                            else if (false == _constraintTestResult.message.ToLower().Equals("desktop"))
                             {
                                 _state = TestState.error;
                                 serviceState += "; Dienst auf Laptop <Fehler>";

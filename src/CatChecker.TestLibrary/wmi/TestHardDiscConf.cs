@@ -96,7 +96,7 @@ namespace CatChecker.TestLibrary.wmi
                 log(LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# - loginItem.pass:  ********");
                 log(LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
 
-                if ((1 == 0) || _testConfiguration.constraintID > 0)
+                if (_testConfiguration.constraintID > 0)
                 {
                     if (_constraintTestResult != null)
                     {
@@ -130,7 +130,7 @@ namespace CatChecker.TestLibrary.wmi
                 {
                     hddList = wmiService.getHardDiskSet();
                     freeSystemPartitionSpace = wmiService.getFreeSystemPartitionSpace();
-                    freeSpaceGB = Double.Parse(freeSystemPartitionSpace.Substring(0, freeSystemPartitionSpace.IndexOf(Convert.ToChar(" "))));
+                    freeSpaceGB = Double.Parse(freeSystemPartitionSpace.Substring(0, freeSystemPartitionSpace.IndexOf(' ')));
 
                     
                     KeyValueDataTable hddDataTable = new KeyValueDataTable();

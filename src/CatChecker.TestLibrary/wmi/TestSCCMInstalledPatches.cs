@@ -11,9 +11,6 @@ namespace CatChecker.TestLibrary.wmi
 {
     public class TestSCCMInstalledPatches : ITest
     {
-        #region Konstanten
-        #endregion
-
         #region "Interface members"
         private int _id;
         private TestTierConfigurationEntry _testConfiguration = null;
@@ -89,7 +86,7 @@ namespace CatChecker.TestLibrary.wmi
                 log(LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# - loginItem.pass:  ********");
                 log(LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
 
-                if ((1 == 0) || _testConfiguration.constraintID > 0)
+                if (_testConfiguration.constraintID > 0)
                 {
                     if (_constraintTestResult != null)
                     {

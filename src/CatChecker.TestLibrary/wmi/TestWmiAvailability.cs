@@ -83,7 +83,7 @@ namespace CatChecker.TestLibrary.wmi
                 log(Library.Log.LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# - loginItem.pass:  " + (string.IsNullOrEmpty(_testSetup.loginItem.pass) ? "" : "********"));
 
                 log(Library.Log.LoggerLogType.Type.DEBUG, "#" + this.GetType().Name + "# TestID: " + _testConfiguration.testID);
-                if (false == (0 >= _testConfiguration.constraintID))
+                if (_testConfiguration.constraintID > 0)
                 {
                     if (null != _constraintTestResult)
                     {
