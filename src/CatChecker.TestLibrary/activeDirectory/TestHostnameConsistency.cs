@@ -79,14 +79,14 @@ namespace CatChecker.TestLibrary.activeDirectory
                     }
                 }
 
-                ServicesLibrary.ADService m_ADService = new ServicesLibrary.ADService();
+                ServicesLibrary.ADService adService = new ServicesLibrary.ADService();
 
                 // let the client (target)
                 string client = Library.Functions.getDomainlessHost(_testSetup.hostName.ToLower());
 
-                Hashtable definedNameTable = m_ADService.getNameDefinitions(client);
+                Hashtable definedNameTable = adService.getNameDefinitions(client);
 
-                if (m_ADService.lastQueryOK)
+                if (adService.lastQueryOK)
                 {
                     if (definedNameTable.Count > 0)
                     {
@@ -107,7 +107,7 @@ namespace CatChecker.TestLibrary.activeDirectory
 
 
                         Library.XMLConfParser xParser = new Library.XMLConfParser("directory", false);
-                        List<string> wcSearchResult = m_ADService.wildcardSearchByHostID(int.Parse(client.ToLower().Substring(7)), xParser.getItemById("wildCardSearchPrefix"));
+                        List<string> wcSearchResult = adService.wildcardSearchByHostID(int.Parse(client.ToLower().Substring(7)), xParser.getItemById("wildCardSearchPrefix"));
 
                         if (wcSearchResult.Count > 1)
                         {
@@ -166,7 +166,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                 }
                 else
                 {
-                    Message = m_ADService.lastQueryStatus;
+                    Message = adService.lastQueryStatus;
                     _state = StateViewer.state.warn;
                 }
             }

@@ -78,9 +78,9 @@ namespace CatChecker.TestLibrary.activeDirectory
                     }
                 }
 
-                ServicesLibrary.ADService m_ADService = new ServicesLibrary.ADService();
+                ServicesLibrary.ADService adService = new ServicesLibrary.ADService();
                 
-                List<string> groupList = m_ADService.getGroupsFromComputer(_testSetup.hostName);
+                List<string> groupList = adService.getGroupsFromComputer(_testSetup.hostName);
 
                 Library.XMLConfParser xCPBZ = new Library.XMLConfParser("besprechungszimmer", false);
                 bool inBZGroup = false;
@@ -92,7 +92,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                     }
                 }
 
-                if (m_ADService.lastQueryOK)
+                if (adService.lastQueryOK)
                 {
                     if (inBZGroup)
                     {
@@ -107,7 +107,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                 }
                 else
                 {
-                    Message = m_ADService.lastQueryStatus;
+                    Message = adService.lastQueryStatus;
                     _state = StateViewer.state.warn;
                 }
             }

@@ -80,14 +80,14 @@ namespace CatChecker.TestLibrary.activeDirectory
                     }
                 }
 
-                ServicesLibrary.ADService m_ADService = new ServicesLibrary.ADService();
+                ServicesLibrary.ADService adService = new ServicesLibrary.ADService();
 
                 // let the client (target)
                 string client = Library.Functions.getDomainlessHost(_testSetup.hostName.ToLower());
 
-                Hashtable definedNameTable = m_ADService.getNameDefinitions(client);
+                Hashtable definedNameTable = adService.getNameDefinitions(client);
 
-                if (m_ADService.lastQueryOK)
+                if (adService.lastQueryOK)
                 {
                     if (definedNameTable.Count > 0)
                     {
@@ -134,7 +134,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                 }
                 else
                 {
-                    Message = m_ADService.lastQueryStatus;
+                    Message = adService.lastQueryStatus;
                     _state = StateViewer.state.warn;
                 }
             }

@@ -105,15 +105,15 @@ namespace CatChecker.TestLibrary.registry
 				{
 					int policyId = int.Parse(pRoot.GetValue("CurrentPowerPolicy").ToString());
 					RegistryKey pPolicy = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser,_testSetup.hostName).OpenSubKey(@"Control Panel\PowerCfg\PowerPolicies\" + policyId);
-					XMLConfParser primeParser = new XMLConfParser("besprechungszimmer", true);
-					if (pPolicy.GetValue("Name").ToString().ToLower().Equals(primeParser.getItemById("musthaveEnergyPolicyFilter").ToLower().Trim()))
+					XMLConfParser confParser = new XMLConfParser("besprechungszimmer", true);
+					if (pPolicy.GetValue("Name").ToString().ToLower().Equals(confParser.getItemById("musthaveEnergyPolicyFilter").ToLower().Trim()))
 					{
-						strResult = "Aktuelle Energie Policy ist '"+primeParser.getItemById("musthaveEnergyPolicyFilter")+"'";
+						strResult = "Aktuelle Energie Policy ist '"+confParser.getItemById("musthaveEnergyPolicyFilter")+"'";
 						_state = state.ok;
 					}
 					else
 					{
-						strResult = "Aktuelle Energie Policy ist NICHT '" +primeParser.getItemById("musthaveEnergyPolicyFilter")+"'";
+						strResult = "Aktuelle Energie Policy ist NICHT '" +confParser.getItemById("musthaveEnergyPolicyFilter")+"'";
 						_state = state.error;
 					}
 				}

@@ -106,15 +106,15 @@ namespace CatChecker.TestLibrary.registry
 				RegistryKey rHKEY_LOCAL_MACHINE = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, _testSetup.hostName);
 				if (rHKEY_LOCAL_MACHINE != null)
 				{
-					RegistryKey ePO23 = rHKEY_LOCAL_MACHINE.OpenSubKey(@"SOFTWARE\Network Associates\ePolicy Orchestrator\Application Plugins\");
-					Hashtable versonNumbers = new Hashtable();
-					if (ePO23 != null)
+					RegistryKey applicationPlugins = rHKEY_LOCAL_MACHINE.OpenSubKey(@"SOFTWARE\Network Associates\ePolicy Orchestrator\Application Plugins\");
+					Hashtable versionNumbers = new Hashtable();
+					if (applicationPlugins != null)
 					{
-						foreach (string s in ePO23.GetSubKeyNames())
+						foreach (string s in applicationPlugins.GetSubKeyNames())
 						{
 							if ((s.ToLower().Contains("epoagent")& !s.ToLower().Contains("meta")))
 							{	
-								RegistryKey epoagent = ePO23.OpenSubKey(s);
+								RegistryKey epoagent = applicationPlugins.OpenSubKey(s);
 								if (epoagent != null)
 								{
 									foreach (string ss in epoagent.GetValueNames())
@@ -122,7 +122,7 @@ namespace CatChecker.TestLibrary.registry
 	
 										if (!string.IsNullOrEmpty(ss))
 										{ 
-											versonNumbers.Add(ss, epoagent.GetValue(ss).ToString());
+											versionNumbers.Add(ss, epoagent.GetValue(ss).ToString());
 										}
 									}
 								}
@@ -134,7 +134,7 @@ namespace CatChecker.TestLibrary.registry
 					 */
 					DataTable data = new CatCheckerDataSet.KeyValueDataTable();
 					string version = null;
-					foreach (DictionaryEntry v in versonNumbers)
+					foreach (DictionaryEntry v in versionNumbers)
 					{	
 						
 						data.Rows.Add(new object[2]{v.Key,v.Value});
@@ -144,8 +144,8 @@ namespace CatChecker.TestLibrary.registry
 					state foundItemState = state.undefined;
 					if (!string.IsNullOrEmpty(version))
 					{ 
-						XMLConfParser primeParser = new XMLConfParser("mcafee", true);
-						List<ConfCriteriaItem> versions = primeParser.getCriteriaList("epoVersion");
+						XMLConfParser confParser = new XMLConfParser("mcafee", true);
+						List<ConfCriteriaItem> versions = confParser.getCriteriaList("epoVersion");
 						foreach(ConfCriteriaItem o in versions)
 						{
 							if (version.Contains(o.Value))
@@ -157,7 +157,7 @@ namespace CatChecker.TestLibrary.registry
 						}
 					}
 
-					if (versonNumbers.Count > 0)
+					if (versionNumbers.Count > 0)
 					{
 						returnItem = data;
 						if (foundItem)

@@ -100,25 +100,25 @@ namespace CatChecker.TestLibrary.wmi
                     }
                 }
 
-                LoginItem lgin = this._testSetup.loginItem;
-                WMIService wmiS = new WMIService(this._testSetup.hostName);
-                if (!string.IsNullOrEmpty(lgin.user))
+                LoginItem loginItem = this._testSetup.loginItem;
+                WMIService wmiService = new WMIService(this._testSetup.hostName);
+                if (!string.IsNullOrEmpty(loginItem.user))
                 {
-                    wmiS.loginItem = lgin;
+                    wmiService.loginItem = loginItem;
                 }
                 if (this._testSetup.connectRemote)
                 {
-                    wmiS.connectLocal = false;
+                    wmiService.connectLocal = false;
                 }
                 else
                 {
-                    wmiS.connectLocal = true;
+                    wmiService.connectLocal = true;
                 }
-                wmiS.connect();
+                wmiService.connect();
                 SortedList<string, object> ds = new SortedList<string, object>();
-                if (wmiS.isConnected)
+                if (wmiService.isConnected)
                 {
-                    ds = wmiS.getComputerSystemSet();
+                    ds = wmiService.getComputerSystemSet();
                     CatCheckerDataSet.KeyValueDataTable tbl = new CatCheckerDataSet.KeyValueDataTable();
                     foreach (KeyValuePair<string, object> item in ds)
                     {
@@ -131,7 +131,7 @@ namespace CatChecker.TestLibrary.wmi
                 }
                 else
                 {
-                    message = wmiS.connectionError + " - " + WindowsIdentity.GetCurrent().Name;
+                    message = wmiService.connectionError + " - " + WindowsIdentity.GetCurrent().Name;
                     this._state = state.error;
                 }
             }

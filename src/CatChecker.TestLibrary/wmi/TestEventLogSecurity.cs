@@ -89,11 +89,11 @@ namespace CatChecker.TestLibrary.wmi
                     }
                     _result = _wmiS.getEventLog(WMIService.eventLogType.Security, _showWarning, _showError, _showInformation);
 
-                    EventLogDataTable _en = new EventLogDataTable();
+                    EventLogDataTable _eventLogTable = new EventLogDataTable();
                     log(LoggerLogType.Type.INFO, "#TestEventLogSystem#: " + _result.Count + " items found.");
                     foreach (Hashtable _item in _result)
                     {
-                        _en.Rows.Add(new object[] { 
+                        _eventLogTable.Rows.Add(new object[] { 
                             _item["Type"].ToString(), 
                             Functions.WMIDateStringToDate(_item["TimeGenerated"].ToString()),
                             _item["SourceName"].ToString(),
@@ -103,7 +103,7 @@ namespace CatChecker.TestLibrary.wmi
                             Convert.ToString(_item["CategoryString"])
                         });
                     }
-                    _content = _en;
+                    _content = _eventLogTable;
                     _message = _result.Count + " Logeinträge gefunden.";
                     _state = state.ok;
                 }

@@ -132,24 +132,24 @@ namespace CatChecker.TestLibrary.wmi
 
                 wmiService.connect();
 
-                List<Hashtable> oArray = new List<Hashtable>();
+                List<Hashtable> advertisements = new List<Hashtable>();
 
                 if (wmiService.isConnected)
                 {
-                    oArray = wmiService.getSCCMSoftwareAdvertisementsList();
+                    advertisements = wmiService.getSCCMSoftwareAdvertisementsList();
 
                     // Result
                     CatCheckerDataSet.SoftwareAdvertisementsDataTable t = new CatCheckerDataSet.SoftwareAdvertisementsDataTable();
 
-                    log(LoggerLogType.Type.DEBUG, "#TestSCCMSoftwareAdvertisements#: " + oArray.Count + " items found.");
+                    log(LoggerLogType.Type.DEBUG, "#TestSCCMSoftwareAdvertisements#: " + advertisements.Count + " items found.");
 
-                    foreach (Hashtable os in oArray)
+                    foreach (Hashtable os in advertisements)
                     {
                         t.Rows.Add(os["ADV_AdvertisementID"], os["PKG_PackageID"], os["PKG_Name"], os["PKG_MIFPublisher"], os["PKG_version"],os["PRG_ProgramName"], os["PRG_Comment"], os["PRG_CommandLine"]);
                     }
 
                     testResultOutput = t;
-                    message = oArray.Count + " Advertisements im System gefunden";
+                    message = advertisements.Count + " Advertisements im System gefunden";
                     _state = CatChecker.Library.StateViewer.state.ok;
                 }
                 else

@@ -133,7 +133,7 @@ namespace CatChecker.TestLibrary.wmi
 
                 wmiService.connect();
 
-                List<Hashtable> oArray = new List<Hashtable>();
+                List<Hashtable> schedules = new List<Hashtable>();
 
                 if (wmiService.isConnected)
                 {
@@ -148,20 +148,20 @@ namespace CatChecker.TestLibrary.wmi
                     }
 
                     // Test
-                    oArray = wmiService.getSCCMScheduledItemsList();
+                    schedules = wmiService.getSCCMScheduledItemsList();
 
                     // Result
                     CatCheckerDataSet.ScheduledInstallationsDataTable t = new CatCheckerDataSet.ScheduledInstallationsDataTable();
 
-                    log(LoggerLogType.Type.DEBUG, "#TestSCCMSoftwareScheduledInstallations#: " + oArray.Count + " items found.");
+                    log(LoggerLogType.Type.DEBUG, "#TestSCCMSoftwareScheduledInstallations#: " + schedules.Count + " items found.");
 
-                    foreach (Hashtable os in oArray)
+                    foreach (Hashtable os in schedules)
                     {
                         t.Rows.Add(os["AdvertisementID"], os["PackageID"], os["PackageName"], os["StartTime"], os["FailureCode"], os["FailureReason"], os["Success"]);
                     }
 
                     testResultOutput = t;
-                    message = oArray.Count + " Schedules im System gefunden";
+                    message = schedules.Count + " Schedules im System gefunden";
                     _state = CatChecker.Library.StateViewer.state.ok;
                 }
                 else

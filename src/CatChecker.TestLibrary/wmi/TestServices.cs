@@ -135,7 +135,7 @@ namespace CatChecker.TestLibrary.wmi
 
                 wmiService.connect();
 
-                List<Hashtable> oArray = new List<Hashtable>();
+                List<Hashtable> services = new List<Hashtable>();
 
                 if (wmiService.isConnected)
                 {
@@ -150,7 +150,7 @@ namespace CatChecker.TestLibrary.wmi
                     }
 
                     // Test
-                    oArray = wmiService.getServicesSet();
+                    services = wmiService.getServicesSet();
 
                     // Get Constraints
                     string clientVersionString = ACClientVersionService.getVersion(_testSetup.hostName);
@@ -176,7 +176,7 @@ namespace CatChecker.TestLibrary.wmi
                     bool fFlagShouldBeState = false;
                     foreach (Hashtable constraintServices in nonValueConstraintItemList)
                     {
-                        foreach (Hashtable detectedServices in oArray)
+                        foreach (Hashtable detectedServices in services)
                         {
                             if (constraintServices["id"].Equals(detectedServices["Name"].ToString().ToLower()))
                             {
@@ -250,7 +250,7 @@ namespace CatChecker.TestLibrary.wmi
 
                     CatCheckerDataSet.ServicesDataTable t = new CatCheckerDataSet.ServicesDataTable();
 
-                    foreach (Hashtable os in oArray)
+                    foreach (Hashtable os in services)
                     {
                         t.Rows.Add(os["Name"], os["Description"], os["PathName"], os["ServiceType"], os["StartMode"], os["Started"], os["Status"]);
                     }
