@@ -17,7 +17,7 @@ namespace Microsoft.Win32
         LocalMachine
     }
 
-    public class RegistryKey
+    public class RegistryKey : IDisposable
     {
         private List<XmlElement> _keys;
         private string _path;
@@ -90,6 +90,16 @@ namespace Microsoft.Win32
                 }
             }
             return names.ToArray();
+        }
+
+        public void Close()
+        {
+            _keys = null;
+        }
+
+        public void Dispose()
+        {
+            Close();
         }
 
         private IEnumerable<XmlElement> values()

@@ -21,6 +21,14 @@ namespace CatChecker.TestLibrary.Tests
             StandInHosts.element(document, "//key[contains(@path,'" + keyPart + "')]/value[@name='" + name + "']").SetAttribute("data", data);
         }
 
+        private static void addSecondPlugin(XmlDocument document, string keyName, string secondKeyName)
+        {
+            XmlElement key = StandInHosts.element(document, "//key[contains(@path,'" + keyName + "')]");
+            XmlElement second = (XmlElement)key.CloneNode(true);
+            second.SetAttribute("path", key.GetAttribute("path").Replace(keyName, secondKeyName));
+            key.ParentNode.AppendChild(second);
+        }
+
         private static string withDatDate(string hostName, int daysOld, string version)
         {
             return StandInHosts.create(hostName, document =>
@@ -64,6 +72,12 @@ namespace CatChecker.TestLibrary.Tests
             TestResult noData = runOnRegistry(noEnvironment, TestList.registryASAPVer, "TestASAPVer");
             Assert.Equal(state.error, noData.state);
             Assert.Equal("Keine Daten vorhanden", noData.message);
+
+            string noValue = StandInHosts.create("catsmuc0115", document =>
+                StandInHosts.element(document, "//value[@name='ASAPVER']").SetAttribute("name", "ASAPVERSION"));
+            TestResult noVersion = runOnRegistry(noValue, TestList.registryASAPVer, "TestASAPVer");
+            Assert.Equal(state.error, noVersion.state);
+            Assert.Equal("Keine Daten vorhanden", noVersion.message);
         }
 
         [Fact]
@@ -80,6 +94,11 @@ namespace CatChecker.TestLibrary.Tests
             TestResult notAllowed = runOnRegistry(old, TestList.registryMcAfeeEPO, "TestMcAfeeEPO");
             Assert.Equal(state.error, notAllowed.state);
             Assert.Equal("Version '4.8.0.1938' des ePO-Agent ist NICHT erlaubt!", notAllowed.message);
+
+            string twoAgents = StandInHosts.create("catsmuc0116", document => addSecondPlugin(document, "EPOAGENT3000", "EPOAGENT3700"));
+            TestResult withTwoAgents = runOnRegistry(twoAgents, TestList.registryMcAfeeEPO, "TestMcAfeeEPO");
+            Assert.Equal(state.ok, withTwoAgents.state);
+            Assert.Equal("Version '5.7.4.399' des ePO-Agent ist erlaubt!", withTwoAgents.message);
         }
 
         [Fact]
@@ -97,6 +116,17 @@ namespace CatChecker.TestLibrary.Tests
 
             TestResult both = runOnRegistry(withDatDate("catsmuc0108", 30, "8.7.0.570"), TestList.registryMcAfeeVS, "TestMcAfeeVS");
             Assert.StartsWith("Antivir Version (8.7.0.570) und DAT-Datei Alter", both.message);
+
+            TestResult notAllowed = runOnRegistry(withDatDate("catsmuc0117", 1, "8.7.0.570"), TestList.registryMcAfeeVS, "TestMcAfeeVS");
+            Assert.Equal(state.error, notAllowed.state);
+            Assert.Equal("Version '8.7.0.570' des Antivir ist NICHT erlaubt!", notAllowed.message);
+
+            string twoScanners = StandInHosts.create("catsmuc0118", document =>
+            {
+                setValue(document, "VIRUSCAN", "DatDate", DateTime.Today.AddDays(-1).ToString("yyyyMMdd"));
+                addSecondPlugin(document, "VIRUSCAN8800", "VIRUSCAN8700");
+            });
+            Assert.Equal(state.ok, runOnRegistry(twoScanners, TestList.registryMcAfeeVS, "TestMcAfeeVS").state);
 
             string noDatDate = StandInHosts.create("catsmuc0113", document =>
                 StandInHosts.element(document, "//key[contains(@path,'VIRUSCAN')]/value[@name='DatDate']").SetAttribute("name", "DatVersion"));
@@ -118,6 +148,9 @@ namespace CatChecker.TestLibrary.Tests
             TestResult notAllowed = runOnRegistry(old, TestList.registryMcAfeeHIP, "TestMcAfeeHIP");
             Assert.Equal(state.error, notAllowed.state);
             Assert.Equal("Version '7.0.0.1200' des HIP ist NICHT erlaubt!", notAllowed.message);
+
+            string twoHips = StandInHosts.create("catsmuc0119", document => addSecondPlugin(document, "HOSTIPS_8000", "HOSTIPS_8001"));
+            Assert.Equal(state.ok, runOnRegistry(twoHips, TestList.registryMcAfeeHIP, "TestMcAfeeHIP").state);
         }
 
         [Fact]

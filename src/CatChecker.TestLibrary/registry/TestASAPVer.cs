@@ -107,7 +107,7 @@ namespace CatChecker.TestLibrary.registry
 				else
 				{
 					RegistryKey rSM = rHKEY_LOCAL_MACHINE.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment\");
-					if (rSM != null)
+					if (rSM != null && rSM.GetValue("ASAPVER") != null)
 					{
 						strResult = rSM.GetValue("ASAPVER").ToString();
 						_state = state.ok;
@@ -117,6 +117,11 @@ namespace CatChecker.TestLibrary.registry
 						strResult = "Keine Daten vorhanden";
 						_state = state.error;
 					}
+					if (rSM != null)
+					{
+						rSM.Close();
+					}
+					rHKEY_LOCAL_MACHINE.Close();
 				}
 			}
 			catch (Exception e) 

@@ -100,11 +100,12 @@ namespace CatChecker.TestLibrary.registry
 					ims.impersonateToLoginItem();
 				}
 
-				RegistryKey pRoot = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser,_testSetup.hostName).OpenSubKey(@"Control Panel\PowerCfg\");
+				RegistryKey rHKEY_CURRENT_USER = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser,_testSetup.hostName);
+				RegistryKey pRoot = rHKEY_CURRENT_USER.OpenSubKey(@"Control Panel\PowerCfg\");
 				if (pRoot != null)
 				{
 					int policyId = int.Parse(pRoot.GetValue("CurrentPowerPolicy").ToString());
-					RegistryKey pPolicy = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser,_testSetup.hostName).OpenSubKey(@"Control Panel\PowerCfg\PowerPolicies\" + policyId);
+					RegistryKey pPolicy = rHKEY_CURRENT_USER.OpenSubKey(@"Control Panel\PowerCfg\PowerPolicies\" + policyId);
 					XMLConfParser confParser = new XMLConfParser("besprechungszimmer", true);
 					if (pPolicy.GetValue("Name").ToString().ToLower().Equals(confParser.getItemById("musthaveEnergyPolicyFilter").ToLower().Trim()))
 					{
@@ -116,12 +117,15 @@ namespace CatChecker.TestLibrary.registry
 						strResult = "Aktuelle Energie Policy ist NICHT '" +confParser.getItemById("musthaveEnergyPolicyFilter")+"'";
 						_state = state.error;
 					}
+					pPolicy.Close();
+					pRoot.Close();
 				}
 				else
 				{
 					strResult = "Registry kann nicht geöffnet werden";
 					_state = state.error;
 				}
+				rHKEY_CURRENT_USER.Close();
 				
 			} 
 			catch (Exception e) 

@@ -122,13 +122,16 @@ namespace CatChecker.TestLibrary.registry
 	
 										if (!string.IsNullOrEmpty(ss))
 										{ 
-											versionNumbers.Add(ss, epoagent.GetValue(ss).ToString());
+											versionNumbers[ss] = epoagent.GetValue(ss).ToString();
 										}
 									}
+									epoagent.Close();
 								}
 							}	
 						}
+						applicationPlugins.Close();
 					}
+					rHKEY_LOCAL_MACHINE.Close();
 					/*
 					 * Liste returnItem zuweisen
 					 */

@@ -102,13 +102,16 @@ namespace CatChecker.TestLibrary.registry
                                     {
                                         if (!string.IsNullOrEmpty(n))
                                         {
-                                            result.Add(n, rrSubReg.GetValue(n).ToString());
+                                            result[n] = rrSubReg.GetValue(n).ToString();
                                         }
                                     }
+                                    rrSubReg.Close();
                                 }
                             }
                         }
+                        remoteReg.Close();
                     }
+                    remote.Close();
 
                     KeyValueDataTable dt = new KeyValueDataTable();
                     string version = null;

@@ -102,13 +102,16 @@ namespace CatChecker.TestLibrary.registry
                                     {
                                         if (!n.ToLower().Contains("uninstall"))
                                         {
-                                            result.Add(n, rrSubReg.GetValue(n).ToString());
+                                            result[n] = rrSubReg.GetValue(n).ToString();
                                         }
                                     }
+                                    rrSubReg.Close();
                                 }
                             }
                         }
+                        remoteReg.Close();
                     }
+                    remote.Close();
 
                     KeyValueDataTable dt = new KeyValueDataTable();
                     string version = null, datdate = null;
@@ -160,16 +163,13 @@ namespace CatChecker.TestLibrary.registry
                         else if (!versionOK)
                         {
                             message = string.Format("Version '{0}' des Antivir ist NICHT erlaubt!", version);
-                            _state = resultState;
+                            _state = CatChecker.Library.StateViewer.state.error;
                         }
                         else
                         {
                             message = string.Format("Antivir Version ({0}) und DAT-Datei Alter ({1:0.##} Tage) OK!",
                                 version, datAge);
-                            if (!resultState.Equals(_state))
-                                _state = resultState;
-                            else
-                                _state = CatChecker.Library.StateViewer.state.ok;
+                            _state = resultState;
                         }
                     }
                     else

@@ -97,6 +97,11 @@ namespace CatChecker.TestLibrary.registry
                         message = "Keine Daten vorhanden";
                         _state = CatChecker.Library.StateViewer.state.error;
                     }
+                    if (service != null)
+                    {
+                        service.Close();
+                    }
+                    remote.Close();
 
                 } else
                 {
