@@ -38,6 +38,10 @@ namespace CatChecker.TestLibrary.Tests
                 TestResult result = new Jobs(StandInHosts.sample).run(TestList.activeDirectoryAvailability, "activeDirectory", "TestADAvailability");
                 Assert.Equal(state.error, result.state);
                 Assert.Equal("The LDAP server is unavailable.", result.message);
+
+                TestResult path = new Jobs(StandInHosts.sample).run(TestList.activeDirectoryPfad, "activeDirectory", "TestADPfad");
+                Assert.Equal(state.error, path.state);
+                Assert.Equal("The LDAP server is unavailable.", path.message);
             });
         }
 
@@ -73,6 +77,10 @@ namespace CatChecker.TestLibrary.Tests
             TestResult inconsistent = new Jobs("catsmuc0815").run(TestList.activeDirectoryNameDefinitions, "activeDirectory", "TestNameDefinitions");
             Assert.Equal(state.warn, inconsistent.state);
             Assert.Equal("Eingetragene Hostnamen inkonsistent: Fehler bei \"sAMAccountName\"", inconsistent.message);
+
+            TestResult otherDnsName = new Jobs("catsmuc0817").run(TestList.activeDirectoryNameDefinitions, "activeDirectory", "TestNameDefinitions");
+            Assert.Equal(state.warn, otherDnsName.state);
+            Assert.Equal("Eingetragene Hostnamen inkonsistent: Fehler bei \"dNSHostName\"", otherDnsName.message);
         }
 
         [Fact]

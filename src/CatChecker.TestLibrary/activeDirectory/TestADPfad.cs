@@ -100,19 +100,19 @@ namespace CatChecker.TestLibrary.activeDirectory
                 }
 
                 ADService s = new ADService();
-                string sADPath = s.getNameDefinitions(_testSetup.hostName)["distinguishedname"].ToString().Replace(",OU=CAT,OU=SAMPLE ORG,DC=corp,DC=example", "").Replace("OU=", "");
+                string sADPath = Convert.ToString(s.getNameDefinitions(_testSetup.hostName)["distinguishedname"]).Replace(",OU=CAT,OU=SAMPLE ORG,DC=corp,DC=example", "").Replace("OU=", "");
                 string[] sARPath_Split = sADPath.Split(',');
                 Array.Reverse(sARPath_Split);
                 string sADPath_Output = "..\\ " + Functions.implodeArray(sARPath_Split, " \\ ");
 
-                if (s.lastQueryOK == true)
+                if (s.lastQueryOK == true && sADPath.Length > 0)
                 {
                     errText = sADPath_Output;
                     _state = state.ok;
                 }
                 else
                 {
-                    errText = "";
+                    errText = s.lastQueryOK ? "System in AD/ARS NICHT existent." : s.lastQueryStatus;
                     _state = state.error;
                 }
             }

@@ -97,7 +97,7 @@ namespace CatChecker.TestLibrary.activeDirectory
                         if (!definedNameTable["cn"].ToString().ToLower().Equals(client)) { hostnameConfig = false; fehler = "Fehler bei \"cn\""; }
                         else if (!definedNameTable["name"].ToString().ToLower().Equals(client)) { hostnameConfig = false; fehler = "Fehler bei \"name\""; }
                         else if (!(definedNameTable["samaccountname"].ToString().ToLower().Substring(0, definedNameTable["samaccountname"].ToString().Length - 1).Equals(client))) { hostnameConfig = false; fehler = "Fehler bei \"sAMAccountName\""; }
-                        else if (!(definedNameTable["dnshostname"].ToString().ToLower().Contains(client))) { hostnameConfig = false; }
+                        else if (!(definedNameTable["dnshostname"].ToString().ToLower().Contains(client))) { hostnameConfig = false; fehler = "Fehler bei \"dNSHostName\""; }
                         else
                         {
                             List<string> servicePrincipalNameList = (List<string>)definedNameTable["serviceprincipalname"];
