@@ -1,8 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -70,6 +72,52 @@ namespace CatChecker.TestLibrary.Tests
         }
 
         [Fact]
+        public void getDataWithoutSizeWaitsForTheRestOfTheMessage()
+        {
+            TestTierServerProtocolServiceDataUnit sdu = new TestTierServerProtocolServiceDataUnit();
+            sdu.protocolCommand = TestTierServerProtocol.protocolCommands.TCP_TESTPROZESS_RESULT;
+            sdu.data = new TestResult(state.ok, "Registry Verbindung <ok>");
+            byte[] bytes;
+            using (MemoryStream memoryStream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(memoryStream, sdu);
+                bytes = memoryStream.ToArray();
+            }
+
+            connected((sender, receiver) =>
+            {
+                sender.NoDelay = true;
+                sender.GetStream().Write(bytes, 0, bytes.Length / 2);
+                Thread rest = new Thread(() =>
+                {
+                    Thread.Sleep(20);
+                    sender.GetStream().Write(bytes, bytes.Length / 2, bytes.Length - bytes.Length / 2);
+                });
+                rest.Start();
+
+                TestTierServerProtocolServiceDataUnit back = new TestTierServerProtocolService(receiver.GetStream()).getData(receiver);
+                rest.Join();
+
+                Assert.Equal("Registry Verbindung <ok>", ((TestResult)back.data).message);
+            });
+        }
+
+        [Fact]
+        public void byeWithoutDataPrintsAndFailsToPushOnAClosedStream()
+        {
+            TestTierServerProtocolServiceDataUnit bye = new TestTierServerProtocolServiceDataUnit();
+            bye.protocolCommand = TestTierServerProtocol.protocolCommands.TCP_TESTPROZESS_BYE;
+            Assert.Equal("TCPCommand: TCP_TESTPROZESS_BYE; Data: ", bye.ToString());
+
+            connected((sender, receiver) =>
+            {
+                NetworkStream stream = sender.GetStream();
+                stream.Close();
+                Assert.ThrowsAny<Exception>(() => new TestTierServerProtocolService(bye, stream).pushData(sender));
+            });
+        }
+
+        [Fact]
         public void getDataEndsWhenThePeerClosesEarly()
         {
             connected((sender, receiver) =>
@@ -86,28 +134,38 @@ namespace CatChecker.TestLibrary.Tests
         }
 
         [Fact]
-        public void listenerTriggerRaisesResultWithItsEntry()
+        public void listenerTriggerRaisesEachResultWithItsEntry()
         {
             TestTierConfigurationEntry entry = new TestTierConfigurationEntry();
             entry.testID = 4;
             TestResultListener listener = new TestResultListener();
             listener.testConfiguration = entry;
-            TestResult expected = new TestResult(state.ok, "WMI Service erreichbar");
-            TestTierConfigurationEntry gotEntry = null;
-            TestResult gotResult = null;
-            ManualResetEventSlim raised = new ManualResetEventSlim();
+            List<TestResult> triggered = new List<TestResult>();
+            List<TestResult> got = new List<TestResult>();
+            CountdownEvent raised = new CountdownEvent(1000);
             listener.testResultAvailable += delegate (TestTierConfigurationEntry conf, TestResult result)
             {
-                gotEntry = conf;
-                gotResult = result;
-                raised.Set();
+                lock (got)
+                {
+                    if (conf == entry)
+                    {
+                        got.Add(result);
+                    }
+                }
+                raised.Signal();
             };
 
-            listener.trigger(expected);
+            for (int i = 0; i < 1000; i++)
+            {
+                triggered.Add(new TestResult(i, state.ok, "WMI Service erreichbar", null, TestResultDataType.hashTable));
+            }
+            Parallel.ForEach(triggered, listener.trigger);
 
             Assert.True(raised.Wait(5000));
-            Assert.Same(entry, gotEntry);
-            Assert.Same(expected, gotResult);
+            foreach (TestResult result in triggered)
+            {
+                Assert.Contains(result, got);
+            }
         }
 
         [Fact]

@@ -28,11 +28,6 @@ namespace CatChecker.TestLibrary
         /// </summary>
         public event testResultAvailableEventHandler testResultAvailable;
         /// <summary>
-        /// private Übergabe-Variamble fürs Testergebnis
-        /// </summary>
-        private TestResult _testResult = null;
-
-        /// <summary>
         /// Listener-CTOR
         /// </summary>
         public TestResultListener() 
@@ -46,19 +41,19 @@ namespace CatChecker.TestLibrary
         /// <param name="testResult">Ergebnis des Tests</param>
         public void trigger(TestResult testResult)
         {
-            this._testResult = testResult;
-            System.Threading.Thread thrd = new System.Threading.Thread(new System.Threading.ThreadStart(this.threadedTrigger));
+            System.Threading.Thread thrd = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(this.threadedTrigger));
             thrd.IsBackground = true;
-            thrd.Start();
+            thrd.Start(testResult);
         }
 
         /// <summary>
         /// innere Methode der trigger-Aufruf im Thread erfolgt
         /// </summary>
-        public void threadedTrigger()
+        /// <param name="testResult">Ergebnis des Tests</param>
+        public void threadedTrigger(object testResult)
         {
             if (testResultAvailable != null)
-                testResultAvailable(_testConfiguration, _testResult);
+                testResultAvailable(_testConfiguration, (TestResult)testResult);
         }
     }
 }

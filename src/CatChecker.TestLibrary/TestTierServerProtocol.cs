@@ -9,7 +9,7 @@ namespace CatChecker.TestLibrary
 		public const string		TCP_NAK					= "NAK";
 		public const string		TCP_TESTTIERSERVER_ERROR= "ERROR1";	
 		public const string		TCP_TESTPROZESS_ERROR	= "ERROR2";
-		public const string		TCP_TESTPROZESS_TESTERROR= "ERROR2";
+		public const string		TCP_TESTPROZESS_TESTERROR= "ERROR3";
         public const string TCP_TESTPROZESS_RESULT = "TPRES";
 
         public enum protocolCommands

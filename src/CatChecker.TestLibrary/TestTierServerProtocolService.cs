@@ -94,6 +94,7 @@ namespace CatChecker.TestLibrary
             catch (Exception ex)
             {
                 logger.error(ex.ToString());
+                throw;
             }
         }
 
@@ -120,7 +121,7 @@ namespace CatChecker.TestLibrary
                     memoryStream.Write(buffer, 0, bytesRead);
                 } while (_stream.DataAvailable);
                 System.Threading.Thread.Sleep(50);
-            } while (totalBytes < recieveSize && bytesRead > 0);
+            } while ((recieveSize < 0 ? _stream.DataAvailable : totalBytes < recieveSize) && bytesRead > 0);
             memoryStream.Position = 0;
             returnedSDU = (TestTierServerProtocolServiceDataUnit)binaryFormatter.Deserialize(memoryStream);
 
@@ -155,7 +156,7 @@ namespace CatChecker.TestLibrary
         }
         public override string ToString()
         {
-            return "TCPCommand: " + this.protocolCommand.ToString() + "; Data: " + this.data.ToString();
+            return "TCPCommand: " + this.protocolCommand.ToString() + "; Data: " + this.data;
         }
     }
 }
