@@ -71,7 +71,7 @@ namespace System.Management
         public string QueryString { get; set; }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private ManagementScope _scope;
         private ObjectQuery _query;
@@ -99,9 +99,14 @@ namespace System.Management
             }
             return new ManagementObjectCollection(found);
         }
+
+        public void Dispose()
+        {
+            _query = null;
+        }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private List<ManagementBaseObject> _objects;
 
@@ -113,6 +118,11 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return _objects.GetEnumerator();
+        }
+
+        public void Dispose()
+        {
+            _objects = null;
         }
     }
 
@@ -128,7 +138,7 @@ namespace System.Management
         public object Value { get; private set; }
     }
 
-    public class ManagementBaseObject
+    public class ManagementBaseObject : IDisposable
     {
         private List<PropertyData> _properties;
 
@@ -140,6 +150,11 @@ namespace System.Management
         public List<PropertyData> Properties
         {
             get { return _properties; }
+        }
+
+        public void Dispose()
+        {
+            _properties = null;
         }
     }
 

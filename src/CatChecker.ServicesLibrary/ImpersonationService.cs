@@ -30,9 +30,16 @@ namespace CatChecker.ServicesLibrary
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error(), "Anmeldung als " + _loginItem.domain + "\\" + _loginItem.user + " fehlgeschlagen");
             }
-            if (!Advapi32.ImpersonateLoggedOnUser(token))
+            try
             {
-                throw new Win32Exception(Marshal.GetLastWin32Error(), "Identitätswechsel zu " + _loginItem.domain + "\\" + _loginItem.user + " fehlgeschlagen");
+                if (!Advapi32.ImpersonateLoggedOnUser(token))
+                {
+                    throw new Win32Exception(Marshal.GetLastWin32Error(), "Identitätswechsel zu " + _loginItem.domain + "\\" + _loginItem.user + " fehlgeschlagen");
+                }
+            }
+            finally
+            {
+                Kernel32.CloseHandle(token);
             }
         }
     }

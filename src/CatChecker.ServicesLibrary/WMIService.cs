@@ -86,12 +86,6 @@ namespace CatChecker.ServicesLibrary
             }
         }
 
-        private ManagementObjectCollection query(string wmiNamespace, string wql)
-        {
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher(createScope(wmiNamespace), new ObjectQuery(wql));
-            return searcher.Get();
-        }
-
         private static Hashtable toHashtable(ManagementBaseObject managementObject)
         {
             Hashtable properties = new Hashtable();
@@ -105,9 +99,16 @@ namespace CatChecker.ServicesLibrary
         private List<Hashtable> queryList(string wmiNamespace, string wql)
         {
             List<Hashtable> list = new List<Hashtable>();
-            foreach (ManagementBaseObject managementObject in query(wmiNamespace, wql))
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(createScope(wmiNamespace), new ObjectQuery(wql)))
+            using (ManagementObjectCollection results = searcher.Get())
             {
-                list.Add(toHashtable(managementObject));
+                foreach (ManagementBaseObject managementObject in results)
+                {
+                    using (managementObject)
+                    {
+                        list.Add(toHashtable(managementObject));
+                    }
+                }
             }
             return list;
         }
