@@ -15,12 +15,10 @@ namespace CatChecker.ServicesLibrary
         /// </summary>
         public static string getVersion(string host)
         {
-            using (RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, host))
-            using (RegistryKey environment = localMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment\"))
-            {
-                object version = environment == null ? null : environment.GetValue("ASAPVER");
-                return version == null ? null : version.ToString();
-            }
+            using RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, host);
+            using RegistryKey environment = localMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment\");
+            object version = environment == null ? null : environment.GetValue("ASAPVER");
+            return version == null ? null : version.ToString();
         }
 
         /// <summary>

@@ -49,29 +49,25 @@ namespace CatChecker.ServicesLibrary
         public static List<Hashtable> getLoggedOnUsersFromComputer(string host)
         {
             List<Hashtable> profiles = new List<Hashtable>();
-            using (RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, host))
-            using (RegistryKey profileList = localMachine.OpenSubKey(profileListKey))
+            using RegistryKey localMachine = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, host);
+            using RegistryKey profileList = localMachine.OpenSubKey(profileListKey);
+            if (profileList == null)
             {
-                if (profileList == null)
+                return profiles;
+            }
+            foreach (string sid in profileList.GetSubKeyNames())
+            {
+                using RegistryKey profileKey = profileList.OpenSubKey(sid);
+                object imagePath = profileKey.GetValue("ProfileImagePath");
+                if (!sid.StartsWith("S-1-5-21-") || imagePath == null)
                 {
-                    return profiles;
+                    continue;
                 }
-                foreach (string sid in profileList.GetSubKeyNames())
-                {
-                    using (RegistryKey profileKey = profileList.OpenSubKey(sid))
-                    {
-                        object imagePath = profileKey.GetValue("ProfileImagePath");
-                        if (!sid.StartsWith("S-1-5-21-") || imagePath == null)
-                        {
-                            continue;
-                        }
-                        object centralProfile = profileKey.GetValue("CentralProfile");
-                        Hashtable profile = new Hashtable();
-                        profile["name"] = Path.GetFileName(imagePath.ToString().Replace('\\', '/'));
-                        profile["profileType"] = centralProfile == null || centralProfile.ToString().Length == 0 ? "lokal" : "servergespeichert";
-                        profiles.Add(profile);
-                    }
-                }
+                object centralProfile = profileKey.GetValue("CentralProfile");
+                Hashtable profile = new Hashtable();
+                profile["name"] = Path.GetFileName(imagePath.ToString().Replace('\\', '/'));
+                profile["profileType"] = centralProfile == null || centralProfile.ToString().Length == 0 ? "lokal" : "servergespeichert";
+                profiles.Add(profile);
             }
             return profiles;
         }

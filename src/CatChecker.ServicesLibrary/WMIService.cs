@@ -99,15 +99,13 @@ namespace CatChecker.ServicesLibrary
         private List<Hashtable> queryList(string wmiNamespace, string wql)
         {
             List<Hashtable> list = new List<Hashtable>();
-            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(createScope(wmiNamespace), new ObjectQuery(wql)))
-            using (ManagementObjectCollection results = searcher.Get())
+            using ManagementObjectSearcher searcher = new ManagementObjectSearcher(createScope(wmiNamespace), new ObjectQuery(wql));
+            using ManagementObjectCollection results = searcher.Get();
+            foreach (ManagementBaseObject managementObject in results)
             {
-                foreach (ManagementBaseObject managementObject in results)
+                using (managementObject)
                 {
-                    using (managementObject)
-                    {
-                        list.Add(toHashtable(managementObject));
-                    }
+                    list.Add(toHashtable(managementObject));
                 }
             }
             return list;

@@ -107,9 +107,10 @@ namespace CatChecker.TestLibrary.registry
 				else
 				{
 					RegistryKey rSM = rHKEY_LOCAL_MACHINE.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment\");
-					if (rSM != null && rSM.GetValue("ASAPVER") != null)
+					object asapVer = rSM == null ? null : rSM.GetValue("ASAPVER");
+					if (asapVer != null)
 					{
-						strResult = rSM.GetValue("ASAPVER").ToString();
+						strResult = asapVer.ToString();
 						_state = state.ok;
 					}
 					else
